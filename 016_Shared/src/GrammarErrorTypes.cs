@@ -1,0 +1,14 @@
+namespace Shared
+{
+    public enum GrammarErrorTypes 
+    {
+        None,
+        Punctuation,
+        Compound,
+        Verbform,
+        EtEde,
+        EneEnde,
+        AtOg,
+        Other
+    }
+}

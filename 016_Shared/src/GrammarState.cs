@@ -1,0 +1,4 @@
+namespace Shared
+{
+    public enum GrammarState { Unknown, CorrectionActive, SuggestionsActive }
+}

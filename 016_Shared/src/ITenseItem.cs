@@ -1,0 +1,8 @@
+namespace Shared
+{
+    public interface ITenseItem : IAnalysisTextItem
+    {
+        TenseForms TenseForm { get; set; }
+    }
+
+}

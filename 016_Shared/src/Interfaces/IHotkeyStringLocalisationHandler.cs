@@ -1,0 +1,7 @@
+namespace Shared.Interfaces
+{
+	public interface IHotkeyStringLocalisationHandler
+	{
+		string LocaliseKeyCode(KeyboardLayout? keyboardLayout, KeyCode keyCode);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Shared.Interfaces
+{
+	public interface IVoiceProviderFactory
+	{
+		IReader GetReaderControllerOffline();
+		IReader GetReaderControllerOnline();
+		IVoiceProvider GetVoiceProviderOffline();
+		IVoiceProvider GetVoiceProviderOnline();
+	}
+}

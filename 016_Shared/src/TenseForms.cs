@@ -1,0 +1,4 @@
+namespace Shared
+{
+    public enum TenseForms { NotSet, Pres, Past }
+}

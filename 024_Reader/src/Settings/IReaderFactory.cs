@@ -1,0 +1,9 @@
+using Shared;
+
+namespace Settings
+{
+	public interface IReaderFactory
+	{
+		IReader CreateNew(string name);
+	}
+}

@@ -1,0 +1,9 @@
+using AppKit;
+
+namespace GuiMac.GUI_Classes.Containers
+{
+    public class BasicSliderViewContainer : NSView
+    {
+        public NSSlider Slider { get; set; }
+    }
+}

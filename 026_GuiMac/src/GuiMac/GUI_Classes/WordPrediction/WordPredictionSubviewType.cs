@@ -1,0 +1,10 @@
+namespace GuiMac.GUI_Classes.WordPrediction
+{
+    public enum WordPredictionSubviewType
+    {
+        Header,
+        Footer,
+        Leading,
+        Trailing
+    }
+}

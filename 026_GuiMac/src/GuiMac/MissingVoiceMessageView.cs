@@ -1,0 +1,13 @@
+using Foundation;
+
+namespace GuiMac
+{
+    [Register("MissingVoiceMessageView")]
+    class MissingVoiceMessageView
+    {
+        void ReleaseDesignerOutlets()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace GuiMac.SettingsDialog.Terms.Model
+{
+    public interface ITermsMenuItem
+    {
+        NFloat GetViewHeight();
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GuiMac.SettingsMenu
+{
+    [Register ("SettingsMenuWindowController")]
+    partial class SettingsMenuWindowController
+    {
+        void ReleaseDesignerOutlets ()
+        {
+        }
+    }
+}

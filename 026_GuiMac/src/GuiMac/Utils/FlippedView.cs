@@ -1,0 +1,10 @@
+using AppKit;
+using Foundation;
+
+namespace GuiMac.Utils;
+
+[Register(nameof(FlippedView))]
+public class FlippedView : NSView
+{
+    public override bool IsFlipped => true;
+}

@@ -1,0 +1,7 @@
+namespace GuiMac.Utils
+{
+    public interface ITrackable
+    {
+        void ReadText();
+    }
+}

@@ -1,0 +1,12 @@
+namespace GuiMac.VoiceDownload.Model
+{
+    public enum ProcessingState
+    {
+        Unknown,
+        Idle,
+        Processing,
+        Cancelled,
+        Downloading,
+        Disabled
+    }
+}

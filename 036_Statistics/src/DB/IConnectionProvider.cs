@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace Statistics.DB
+{
+    public interface IConnectionProvider
+    {
+        IDbConnection GetConnection();
+    }
+}
