@@ -11,6 +11,8 @@ namespace Shared
 		Sub,
 		Profile,
 		PopupMenu,
+		Label,
+		Submenu
 	}
 
 	public enum PluginState
@@ -25,7 +27,9 @@ namespace Shared
 	public enum PlatForm
 	{
 		Windows,
-		Mac
+		Mac,
+		MacOS = Mac,
+		MacOs = Mac
 	}
 
 	public enum KeyboardLayout
@@ -55,6 +59,13 @@ namespace Shared
 		Online,
 		SAPI,
 		Dummy,
-		Console
+		Console,
+		FAVORITE,
+		BUILTIN,
+		Remote,
+		Neural,
+		AutomaticHq,
+		Eloquence,
+		System = SystemVoiceMac
 	}
 }

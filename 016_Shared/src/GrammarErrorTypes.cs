@@ -9,6 +9,14 @@ namespace Shared
         EtEde,
         EneEnde,
         AtOg,
-        Other
+        Other,
+        Comma = Punctuation,
+        Spelling = Compound,
+        VerbForm = Verbform,
+        Verb = Verbform,
+        ETEDE = EtEde,
+        KlassePostur = EneEnde,
+        ATOG = AtOg,
+        Andet = Other
     }
 }

@@ -6,7 +6,7 @@ namespace Shared
 {
     public interface ISpellingController
     {
-        event EventHandler<(string, List<ISpellingErrorItem>)> GetSpellingErrorsFinished;
+        event EventHandler<(string text, List<ISpellingErrorItem> spellingErrors)> GetSpellingErrorsFinished;
         event EventHandler GetSpellingErrorsCanceled;
         event EventHandler GetSpellingErrorsFailed;
         event EventHandler<ErrorTypes> CallServiceError;

@@ -4,6 +4,11 @@ namespace Shared
     {
         NONE, ADJ, ADP, ADV, AUX,
         DET, INTJ, NOUN, PRON,
-        PROPN, VERB, CONJ
+        PROPN, VERB, CONJ,
+        ADJECTIVE = ADJ,
+        ADVERB = ADV,
+        CONJUNCTION = CONJ,
+        PREPOSITION = ADP,
+        PRONOUN = PRON
     }
 }

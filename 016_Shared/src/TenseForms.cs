@@ -1,4 +1,4 @@
 namespace Shared
 {
-    public enum TenseForms { NotSet, Pres, Past }
+    public enum TenseForms { NotSet, Pres, Past, PRESENT = Pres, PAST = Past }
 }

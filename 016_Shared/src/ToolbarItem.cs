@@ -11,7 +11,7 @@ namespace Shared
 		public BName Id => Model.Id;
 		public bool Enabled => Model.Enabled;
 
-		public ToolbarItem(ToolbarItemModel model, string title, string image, ToolbarButtonType toolbarButtonType)
+		public ToolbarItem(ToolbarItemModel model, string title, string image, ToolbarButtonType toolbarButtonType = ToolbarButtonType.Button)
 		{
 			Model = model;
 			Title = title;
@@ -21,7 +21,7 @@ namespace Shared
 			ToolbarButtonType = toolbarButtonType;
 		}
 
-		public ToolbarItem(ToolbarItemModel model, string title, string secondaryTitle, string image, string secondaryImage, ToolbarButtonType toolbarButtonType)
+		public ToolbarItem(ToolbarItemModel model, string title, string secondaryTitle, string image, string secondaryImage, ToolbarButtonType toolbarButtonType = ToolbarButtonType.Button)
 		{
 			Model = model;
 			Title = title;

@@ -4,7 +4,9 @@ namespace Shared
     {
         NONE,
         SUBJ, VERBAL, VERBAL_S, INFV, INFV_M,
-        SUBJ_S, SUBJ_E, SUBJ_M
+        SUBJ_S, SUBJ_E, SUBJ_M,
+        Start, End, InnerConstituent, NonConstituent,
+        Empty = NONE
     }
     public enum VerbForms { NotSet, FIN_INF, INF_FIN }
     public enum AndetForms { NotSet, INF_PAST_PART, PAST_PART_INF }

@@ -1,12 +1,11 @@
 using System;
 using Shared;
-using Shared.Extensions;
 using System.Collections.Generic;
 using Shared.Interfaces;
 
 namespace Util
 {
-    public static class StringExtensions
+    public static partial class StringUtil
     {
         public static bool IsNullOrEmpty(this string s)
         {
@@ -157,7 +156,7 @@ namespace Util
                         }
                         TextItem lastItem2 = new TextItem()
                         {
-                            Start = length - 2,
+                            Start = length - 1,
                             End = (length - 1),
                             Text = punctuation
                         };

@@ -1,0 +1,8 @@
+namespace Shared
+{
+    public enum AnalysisModes
+    {
+        FullAnalysis,
+        GeneralAnalysis
+    }
+}

@@ -1,0 +1,15 @@
+namespace Shared
+{
+    public enum AnalysisRequestState
+    {
+        None,
+        Queued,
+        Running,
+        Requesting,
+        Processing,
+        Finished,
+        Canceled,
+        Failed,
+        Error = Failed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Shared
+{
+    public enum AudioFormat
+    {
+        Mp3,
+        Wav,
+        WAV = Wav
+    }
+}

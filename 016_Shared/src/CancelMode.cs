@@ -1,0 +1,18 @@
+namespace Shared
+{
+    public enum CancelMode
+    {
+        Cancel,
+        Pause,
+        Resume,
+        Dispose,
+        Keep,
+        DoNotWait,
+        WaitForCancel,
+        Overide,
+        Ordinary,
+        TryCancel,
+        AskCancel,
+        DontCancel
+    }
+}

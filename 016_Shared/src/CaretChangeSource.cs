@@ -1,0 +1,9 @@
+namespace Shared
+{
+    public enum CaretChangeSource
+    {
+        Program,
+        Keyboard,
+        Mouse
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared
+{
+    public enum DockLocation
+    {
+    }
+}

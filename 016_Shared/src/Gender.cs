@@ -1,0 +1,13 @@
+namespace Shared
+{
+    public enum Gender
+    {
+        Unknown,
+        Male,
+        Female,
+        Neutral,
+        Unspecified = Unknown,
+        MALE = Male,
+        FEMALE = Female
+    }
+}

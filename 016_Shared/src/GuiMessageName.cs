@@ -1,0 +1,12 @@
+namespace Shared
+{
+    public enum GuiMessageName
+    {
+        ErrorLoadingProfile,
+        NotAbleToPickSelectedProfile,
+        WarningAdobeInvalidStrategy,
+        WarningSelectedVoiceNotAvailable,
+        WarningSelectedVoiceNotAvailablePremium,
+        WarningVoiceNotAvailableForLanguage
+    }
+}

@@ -1,0 +1,12 @@
+namespace Shared
+{
+    public enum GuiState
+    {
+        Ready,
+        ProfileSet,
+        ToolbarOnly,
+        FullProgram,
+        ReaderOnly,
+        IntoWords
+    }
+}
