@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Stand-in for the program's macOS installer package: installs the resource folder shipped with the program
+# (026_GuiMac/Resources/IntoWords) where ResourceManagerMac looks for it, /Library/Application Support/IntoWords,
+# and makes the user's resource folder, ~/Library/Application Support/IntoWords/resources.
+# The service settings point at the stand-in server on 127.0.0.1, port 5080 unless another is given.
+# Usage: stubs/macOS/install-resources.sh [port]   (writing /Library needs root)
+set -euo pipefail
+root="$(cd "$(dirname "$0")/../.." && pwd)"
+port="${1:-5080}"
+target="/Library/Application Support/IntoWords"
+
+mkdir -p "$target" "$HOME/Library/Application Support/IntoWords/resources"
+cp -R "$root/026_GuiMac/Resources/IntoWords/." "$target/"
+if [ "$port" != "5080" ]; then
+  sed -i "s#http://127.0.0.1:5080/#http://127.0.0.1:$port/#g" "$target/resources/settings/services.json"
+fi
+echo "Resources installed in $target (services on 127.0.0.1:$port)"
