@@ -1,0 +1,6 @@
+namespace BraraTro.Classes
+{
+    public interface IClasses : Interfaces.IGenericRestFactory<Class>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BraraTro.Classes
+{
+    public interface IRoles : Interfaces.IGenericRestFactory<Role>
+    {
+    }
+}

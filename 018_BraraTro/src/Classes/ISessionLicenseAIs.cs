@@ -1,0 +1,6 @@
+namespace BraraTro.Classes
+{
+    public interface ISessionLicenseAIs : Interfaces.IGenericRestFactory<SessionLicenseAI>
+    {
+    }
+}
