@@ -22,11 +22,11 @@ namespace Reader
             var lang = locale;
             if (lang.Contains("-"))
             {
-                lang = StringExtensions.ExtractLanguageCode(lang, '-');
+                lang = StringUtil.ExtractLanguageCode(lang, '-');
             }
             else if (locale.Contains("_"))
             {
-                lang = StringExtensions.ExtractLanguageCode(lang, '_');
+                lang = StringUtil.ExtractLanguageCode(lang, '_');
             }
 
             return Path.Combine(ResourceManager.SystemResourcePath(), "sounds", "letters", lang);

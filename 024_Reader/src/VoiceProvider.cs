@@ -10,6 +10,7 @@ namespace Reader
         public abstract Task<bool> LoadVoices();
         public abstract List<IVoice> AvailableVoices(string voiceLocale);
         public abstract IVoice GetVoiceFromVoiceData(VoiceData voiceData);
+        public IVoice GetVoiceWithIdentifier(string identifier, string voiceLocale) => GetVoiceFromVoiceData(new VoiceData(identifier, voiceLocale));
         public abstract bool SupportLetterName(string identifier);
         public abstract  List<IVoice> GetAllAvailableVoices();
         public abstract bool SupportLetterSound(string identifier);

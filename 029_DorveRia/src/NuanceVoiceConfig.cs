@@ -10,7 +10,7 @@ namespace DorveRia
 
         public NuanceVoiceConfig(IResourceManager resourceManager)
         {
-            RootPath = resourceManager.GetNuanceInstallPath();
+            RootPath = resourceManager.GetNuanceRootPath();
             NuanceProgramPath = resourceManager.GetNuanceProgramPath();
             WorkFolder = resourceManager.GetNuanceWorkFolder();
             VoicesPath = resourceManager.GetNuanceVoicesPath();

@@ -126,7 +126,7 @@ namespace DorveRia
                 Name = FetchNodeValue(node,"voice"),
                 LangCode = FetchNodeValue(node,"langietf"),
                 ID = "nv_" + FetchNodeValue(node,"langcode").ToLower() + "_" + FetchNodeValue(node, "voice").ToLower(),
-                Features = new List<VoiceFeature> { VoiceFeature.IndexFile, VoiceFeature.SpeedLevels }
+                Features = new List<VoiceFeature> { VoiceFeature.Text, VoiceFeature.LetterName, VoiceFeature.IndexFile, VoiceFeature.SpeedLevels }
             };
 
             return info;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Timers;
@@ -41,6 +42,11 @@ public class NuanceVoice : IVoice  {
 	public bool Mathematics { get; set; }
 	public Highlight HighlightStrategy { get; set; }
 	public AudioFormat[] SaveAudioFileFormats => new[] { AudioFormat.Wav };
+	public VoiceType VoiceType => VoiceType.Nuance;
+	public bool EnableHighlightTimer { get; set; }
+	public bool SupportsSentenceBuffering => false;
+	public BlockingCollection<string> ReadySentences => throw new NotSupportedException();
+	public bool HasReceivedFinalSentence { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
 
 	public event SpeechEventHandler EncounterSync;
 	public event Action StoppedSpeaking;
@@ -66,13 +72,13 @@ public class NuanceVoice : IVoice  {
 		_audioPlayer?.Pause();
 	}
 
-	public void StartSpeakingLetterNamesToAudioDevice(string letter) {
+	public async Task StartSpeakingLetterNamesToAudioDevice(string letter) {
 		this._log.LogDebug(GetType(), "Called");
 		this.StartSpeakingLetterName(letter);
 		this._log.LogDebug(GetType(), "Completed");
 	}
 
-	public void StartSpeakingLetterSoundsToAudioDevice(string letter) {
+	public async Task StartSpeakingLetterSoundsToAudioDevice(string letter) {
 		this._log.LogDebug(GetType(), "Called");
 		this._log.LogDebug(GetType(), "Completed");
 
@@ -83,7 +89,7 @@ public class NuanceVoice : IVoice  {
 		_audioPlayer.Play(letterFilePath);
 	}
 
-	public async void StartSpeakingToAudioDevice(string text) {
+	public async Task StartSpeakingToAudioDevice(string text) {
 		this._log.LogDebug(GetType(), "Called");
 		var request = new NuanceSpeakRequest {
 			Text = text,
@@ -257,6 +263,9 @@ public class NuanceVoice : IVoice  {
 		}
 		StopSpeaking(false);
 	}
+
+	public void StartBufferingSentences() => throw new NotSupportedException();
+	public void SpeakToAudioDeviceFromQueue() => throw new NotSupportedException();
 	
 
 	private List<SpeakTimestamp>? _timestamp;

@@ -1,5 +1,6 @@
 using Shared;
 using System;
+using System.Collections.Concurrent;
 using System.Speech.Synthesis;
 using System.Text;
 using System.Threading.Tasks;
@@ -77,6 +78,16 @@ namespace ReaderWin.SAPI
 
         public AudioFormat[] SaveAudioFileFormats => new AudioFormat[] { AudioFormat.WAV };
 
+        public VoiceType VoiceType => VoiceType.SAPI;
+
+        public bool EnableHighlightTimer { get; set; }
+
+        public bool SupportsSentenceBuffering => false;
+
+        public BlockingCollection<string> ReadySentences => throw new NotSupportedException();
+
+        public bool HasReceivedFinalSentence { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+
         #endregion Properties
 
         #region Events
@@ -150,7 +161,7 @@ namespace ReaderWin.SAPI
         /// Speak each letter by its name on the audio device
         /// </summary>
         /// <param name="letter"></param>
-        public void StartSpeakingLetterNamesToAudioDevice(string letter)
+        public async Task StartSpeakingLetterNamesToAudioDevice(string letter)
         {
             _log.LogDebug(GetType(), "Called");
             if (string.IsNullOrEmpty(letter))
@@ -165,11 +176,11 @@ namespace ReaderWin.SAPI
                 sb.Append(' ').Append(letter.Substring(idx, 1));
             }
 
-            StartSpeakingToAudioDevice(sb.ToString());
+            await StartSpeakingToAudioDevice(sb.ToString());
             _log.LogDebug(GetType(), "Completed");
         }
 
-        public void StartSpeakingLetterSoundsToAudioDevice(string letter)
+        public async Task StartSpeakingLetterSoundsToAudioDevice(string letter)
         {
             _log.LogDebug(GetType(), "Called");
             _log.LogDebug(GetType(), "Completed");
@@ -186,7 +197,7 @@ namespace ReaderWin.SAPI
             _audioPlayer.Play(letterFile);
         }
 
-        public void StartSpeakingToAudioDevice(string text)
+        public async Task StartSpeakingToAudioDevice(string text)
         {
             _log.LogDebug(GetType(), "Called");
             _speakEngine.SetActiveVoice(this);
@@ -230,6 +241,10 @@ namespace ReaderWin.SAPI
         {
             StopSpeaking(false);
         }
+
+        public void StartBufferingSentences() => throw new NotSupportedException();
+
+        public void SpeakToAudioDeviceFromQueue() => throw new NotSupportedException();
 
         #endregion Functions
     }

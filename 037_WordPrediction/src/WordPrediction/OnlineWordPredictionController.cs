@@ -70,11 +70,11 @@ namespace WordPrediction
             _log.LogDebug(GetType(), "termsList, " + termsList.Id + " - " + termsList.Active);
             if (termsList.Active)
             {
-                _activeTermsList.Add(termsList.Id);
+                _activeTermsList.Add(int.Parse(termsList.Id));
             }
             else
             {
-                _activeTermsList.Remove(termsList.Id);
+                _activeTermsList.Remove(int.Parse(termsList.Id));
             }
         }
 
@@ -102,10 +102,9 @@ namespace WordPrediction
             // Clearing and refilling keeps the list instance that _suggestionSettings may already
             // reference.
             _activeTermsList.Clear();
-            List<int> activeTerms = termsConfig.GetActiveTerms();
-            foreach (var item in activeTerms)
+            foreach (var item in termsConfig.GetActiveTerms().Keys)
             {
-                _activeTermsList.Add(item);
+                _activeTermsList.Add(int.Parse(item));
             }
         }
 
@@ -117,6 +116,20 @@ namespace WordPrediction
             foreach (var item in activeMyTerms)
             {
                 _activeMyTermsList.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Asks the service once, at startup, which languages it predicts; waits for the answer as
+        /// the GUI does for the abbreviations. A failed call leaves the list as it was.
+        /// </summary>
+        public void LoadAvailableLanguages()
+        {
+            _log.LogDebug(GetType(), "Called");
+            (ErrorTypes errorType, List<string> languages) = System.Threading.Tasks.Task.Run(async () => await _suggestionsService.GetLanguagesAsync()).GetAwaiter().GetResult();
+            if (errorType == ErrorTypes.None)
+            {
+                _resourceManager.WordPredictionLanguages = languages;
             }
         }
 
@@ -152,7 +165,7 @@ namespace WordPrediction
             // Caret moves predict only while word prediction is ON; only the DTO's text is used.
             if (_active == BState.ON)
             {
-                PredictWords(caretChange.text);
+                PredictWords(caretChange.Text);
             }
         }
 
@@ -218,8 +231,8 @@ namespace WordPrediction
             _log.LogDebug(GetType(), "Called");
             // Caps Lock is tested as a bit in the key state; when set, all-capital output
             // overrides both normal and dictation case.
-            bool caps = (_desktopIntegration.GetKeyboard().getKeyState() & KeyboardStates.CapLock) ==
-                        KeyboardStates.CapLock;
+            bool caps = (_desktopIntegration.GetKeyboard().getKeyState() & KeyModifier.CapsLock) ==
+                        KeyModifier.CapsLock;
             wpReturnCase returnCase = _wordPredictionConfig.DictationMode ? wpReturnCase.RETURNCASE_DICTATION : wpReturnCase.RETURNCASE_NORMAL;
             if (caps)
             {

@@ -29,6 +29,7 @@ namespace WordPrediction
         private WordPredictionQueue workerQueue;
         private BState active;
         private IDesktopIntegration desktopIntegration;
+        private IResourceManager resources;
         private WordPredictionConfig wordPredictionConfig;
         private AlternativeRulesConfig alternativeRulesConfig;
         private ActiveTermsListConfig activeTermsListConfig;
@@ -47,6 +48,7 @@ namespace WordPrediction
         {
             this.log = log;
             this.desktopIntegration = desktopIntegration;
+            this.resources = resources;
 
             systemResourcePath = resources.SystemResourcePath();
             userResourcePath = resources.UserResourcePath();
@@ -82,6 +84,18 @@ namespace WordPrediction
             workerQueue.CleanUp();
         }
 
+        /// <summary>
+        /// The languages the engine has a word list for: the folders of wordprediction/langspec.
+        /// </summary>
+        public void LoadAvailableLanguages()
+        {
+            log.LogDebug(GetType(), "Called");
+            var langspec = System.IO.Path.Combine(systemResourcePath, "wordprediction", "langspec");
+            resources.WordPredictionLanguages = System.IO.Directory.Exists(langspec)
+                ? new System.Collections.Generic.List<string>(System.Array.ConvertAll(System.IO.Directory.GetDirectories(langspec), System.IO.Path.GetFileName))
+                : new System.Collections.Generic.List<string>();
+        }
+
         public void ActiveProgramsChanged(object sender, Shared.ActiveProgram running)
         {
             log.LogStandard(GetType(), "Called");
@@ -94,7 +108,7 @@ namespace WordPrediction
             log.LogStandard(GetType(), "Called");
             if (active == BState.ON)
             {
-                PredictWords(caretChange.text);
+                PredictWords(caretChange.Text);
             }
         }
 
@@ -174,12 +188,12 @@ namespace WordPrediction
             activeTermsListConfig = termsConfig;
             // Each config event starts from resetTopic and then adds every active id again.
             prediction.resetTopic();
-            foreach (var id in termsConfig.GetActiveTerms())
+            foreach (var id in termsConfig.GetActiveTerms().Keys)
             {
                 string path = systemResourcePath + "/topics";
                 // Ids above 10000 load from the user folder and all others from the system folder:
                 // 10001 uses userResourcePath/topics, while 10000 uses systemResourcePath/topics.
-                if (id > 10000)
+                if (int.Parse(id) > 10000)
                     path = userResourcePath + "/topics";
                 prediction.AddTopicCS(path, "" + id);
             }
@@ -189,7 +203,7 @@ namespace WordPrediction
         {
             log.LogDebug(GetType(), "termsList, " + termsList.Id + " - " + termsList.Active);
             var path = systemResourcePath + "/topics";
-            if (termsList.Id > 10000)
+            if (int.Parse(termsList.Id) > 10000)
                 path = userResourcePath + "/topics";
             if (termsList.Active)
             {
@@ -206,7 +220,7 @@ namespace WordPrediction
         {
             log.LogDebug(GetType(), "Called");
             // Caps Lock forces all-capital suggestions over both normal and dictation case.
-            bool caps = (desktopIntegration.GetKeyboard().getKeyState() & KeyboardStates.CapLock) == KeyboardStates.CapLock;
+            bool caps = (desktopIntegration.GetKeyboard().getKeyState() & KeyModifier.CapsLock) == KeyModifier.CapsLock;
 
             wpReturnCase returnCase = wordPredictionConfig.DictationMode ? wpReturnCase.RETURNCASE_DICTATION : wpReturnCase.RETURNCASE_NORMAL;
             if (caps)
