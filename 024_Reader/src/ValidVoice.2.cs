@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+using Shared;
+
+namespace Reader
+{
+    public partial class ValidVoice
+    {
+        public VoiceType VoiceType => VoiceType.Dummy;
+        public Highlight HighlightStrategy { get; set; }
+        public bool EnableHighlightTimer { get; set; }
+
+        public bool SupportsSentenceBuffering => false;
+        public BlockingCollection<string> ReadySentences => throw new NotSupportedException();
+        public bool HasReceivedFinalSentence { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+
+        public Task<bool> StartSpeakingToFile(string filename, string text)
+        {
+            ThrowOnInvalid();
+            return Task.FromResult(_validity);
+        }
+
+        public void StartBufferingSentences() => throw new NotSupportedException();
+        public void SpeakToAudioDeviceFromQueue() => throw new NotSupportedException();
+    }
+}
