@@ -7,6 +7,7 @@ namespace QuadeRex
     public class State : IState
     {
         #region Properties
+        public const int DefaultIconSize = 30, DefaultButtonSize = 40;
 
         #region Profile
         public ActiveProgram ActiveProgram { get; set; } = new ActiveProgram();
@@ -28,7 +29,7 @@ namespace QuadeRex
         public event EventHandler<ReaderCommands> ReaderCommandSend;
         public event EventHandler SaveAudioSend;
         public event EventHandler ImageReaderSend;
-        private event EventHandler<ToolbarClickType> _toolbarButtonClicked;
+        public event EventHandler<ToolbarClickType> _toolbarButtonClicked;
         #endregion
 
         #region Logging
@@ -127,6 +128,7 @@ namespace QuadeRex
                     TriggerHotkeysPressed(hotKey);
                     break;
                 case HotKeys.PlayPause:
+                case HotKeys.Read:
                     if (ActiveProgram.Play == BState.Active)
                     {
                         //Pause
@@ -140,6 +142,7 @@ namespace QuadeRex
                     break;
 
                 case HotKeys.PredictionPause:
+                case HotKeys.WordPrediction:
                     if (ActiveProgram.WordPrediction == BState.Active)
                     {
                         ResolveButtonTrigger(BName.Prediction, false);
@@ -150,7 +153,17 @@ namespace QuadeRex
                     }
                     break;
 
-                default: break;
+                case HotKeys.Stop:
+                    TriggerReaderCommandSend(false);
+                    break;
+
+                case HotKeys.ImageReader:
+                    ResolveButtonTrigger(BName.ImageReader);
+                    break;
+
+                default:
+                    TriggerHotkeysPressed(hotKey);
+                    break;
             }
         }
         #endregion
@@ -244,10 +257,12 @@ namespace QuadeRex
                     break;
 
                 case BName.Pause:
+                case BName.ReadSpeedSetting:
                     TriggerReaderCommandSend(onOff);
                     break;
 
                 case BName.Prediction:
+                case BName.WordPrediction:
                     ActiveProgram.WordPrediction = boolState;
                     if (boolState == BState.Inactive)
                     {
@@ -259,6 +274,7 @@ namespace QuadeRex
                     break;
 
                 case BName.PredictionTopic:
+                case BName.BtnPredictionLowercase:
                     ActiveProgram.TopicWordPrediction = boolState;
                     if (boolState == BState.Active)
                     {
@@ -270,6 +286,7 @@ namespace QuadeRex
                     break;
 
                 case BName.TechnicalDictionary:
+                case BName.Dictionary:
                     ActiveProgram.Dictionary = boolState;
                     _toolbarButtonClicked?.Invoke(this, ToolbarClickType.Dictionary);
                     TriggerActiveStateChanged();
@@ -285,6 +302,15 @@ namespace QuadeRex
                     ActiveProgram.ImageReader = BState.Inactive;
                     _toolbarButtonClicked?.Invoke(this, ToolbarClickType.ImageReader);
                     TriggerImageReader();
+                    break;
+
+                case BName.ProfileSettings:
+                    ActiveProgram.GuiState = GuiState.ProfileSet;
+                    TriggerActiveStateChanged();
+                    break;
+                case BName.Off:
+                    ActiveProgram.GuiState = GuiState.Ready;
+                    TriggerActiveStateChanged();
                     break;
 
                 case BName.BuildIn:
