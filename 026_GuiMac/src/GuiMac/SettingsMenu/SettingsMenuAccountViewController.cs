@@ -1,9 +1,6 @@
 using System;
 using AppKit;
 using Foundation;
-using Shared.ExternalSettings;
-using Shared.Services;
-using Shared.Settings;
 using ResourceManager;
 using GuiMac.Utils;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppKit;
 using Foundation;
 using GuiMac.Utils;
-using IntoWordsGlobals;
 using ObjCRuntime;
 using Shared;
 using Shared.Interfaces;

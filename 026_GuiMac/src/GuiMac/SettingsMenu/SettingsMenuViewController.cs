@@ -6,7 +6,6 @@ using ObjCRuntime;
 using GuiMac.Utils;
 using GuiMac.GUI_Classes;
 using License;
-using MSWordIntegration;
 using Shared;
 using Shared.Interfaces;
 using Util;

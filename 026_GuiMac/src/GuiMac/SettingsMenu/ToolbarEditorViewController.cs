@@ -100,10 +100,10 @@ namespace GuiMac.SettingsMenu
                 arrayDataSource.Add(toolbarItem);
             }
 
-            var collectionView = CollectionViewUtils.BuildCollectionView(ToolbarEditorScrollView, spacing: 10);
+            var collectionView = CollectionViewUtils.BuildCollectionView(ToolbarEditorScrollView, minimumLineSpacing: 10);
 
             collectionView.DataSource = new ControllerCollectionViewDataSource<ToolbarItem, ToolbarEditorItemViewController>(arrayDataSource, InstantiateListItemViewController);
-            collectionView.Delegate = new StandardCollectionViewDelegate(height: 30, verticalSpace: 5);
+            collectionView.Delegate = new StandardCollectionViewDelegate(rowHeight: 30, padding: 5);
 
             collectionView.ReloadData();
         }

@@ -47,12 +47,12 @@ public static class ImageUtils
         return ImageTintedWithColor(sourceImage, Colors.SignatureBlue);
     }
 
-    public static NSImage ColorGrey(NSImage sourceImage)
+    public static NSImage ColorGrey(this NSImage sourceImage)
     {
         return ImageTintedWithColor(sourceImage, Colors.SlateGrey);
     }
 
-    public static NSImage ColorRed(NSImage sourceImage)
+    public static NSImage ColorRed(this NSImage sourceImage)
     {
         return ImageTintedWithColor(sourceImage, Colors.CrimsonRed);
     }
@@ -80,7 +80,7 @@ public static class ImageUtils
         return nsImage;
     }
 
-    public static NSImage ResizeImage(NSImage sourceImage, CGSize newSize)
+    public static NSImage ResizeImage(this NSImage sourceImage, CGSize newSize)
     {
         NSImage newImage = new NSImage(newSize);
 
@@ -99,7 +99,7 @@ public static class ImageUtils
         return newImage;
     }
 
-    public static NSImage ResizeImage(NSImage sourceImage, nfloat targetHeight)
+    public static NSImage ResizeImage(this NSImage sourceImage, nfloat targetHeight)
     {
         var sourceSize = sourceImage.Size;
 
@@ -140,7 +140,7 @@ public static class ImageUtils
         return image;
     }
 
-    public static NSImage PadImage(NSImage image, float leadingPadding, float trailingPadding)
+    public static NSImage PadImage(this NSImage image, float leadingPadding, float trailingPadding)
     {
         var newImage = new NSImage(
             new CGSize(image.Size.Width + leadingPadding + trailingPadding, image.Size.Height));

@@ -7,6 +7,8 @@ using Shared;
 
 namespace GuiMac.Utils;
 
+using ResourceManager = System.Resources.ResourceManager;
+
 public static class Utility
 {
     public static ResourceManager GetResources()
@@ -16,7 +18,7 @@ public static class Utility
 
     public static LanguageConvert GetLanguageConvert()
     {
-        IResourceManagerMac appResourceManager = AppDelegate.GetAppDelegate().ResourceManager;
+        IResourceManager appResourceManager = AppDelegate.GetAppDelegate().ResourceManager;
         ResourceManager alResourceManager = GetResources();
         return new LanguageConvert(appResourceManager.GetLanguageMap(alResourceManager));
     }

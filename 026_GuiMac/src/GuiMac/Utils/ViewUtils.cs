@@ -35,7 +35,7 @@ namespace GuiMac.Utils
         /// <param name="alignBottom">Aligns the bottom edge of the view with the bottom edge of the anchor view instead of its top edge.</param>
         /// <param name="alignLeading">Aligns the leading edge of the view with the leading edge of the anchor view instead of its trailing edge.</param>
         /// <param name="alignTrailing">Aligns the trailing edge of the view with the trailing edge of the anchor view instead of its leading edge.</param>
-        public static void AddView(NSView view, NSView superview,
+        public static void AddView(this NSView view, NSView superview,
             NSView centerXAnchorTo = null,
             NSView centerYAnchorTo = null,
             NSView topAnchorTo = null,
@@ -130,7 +130,7 @@ namespace GuiMac.Utils
             NSLayoutConstraint.ActivateConstraints(constraints.ToArray());
         }
 
-        public static void ChangeWidthConstraint(NSView view, NFloat width)
+        public static void ChangeWidthConstraint(this NSView view, NFloat width)
         {
             var allConstraints = view.Constraints.Concat(view.Superview?.Constraints ?? System.Array.Empty<NSLayoutConstraint>()).ToList();
             var constraints = allConstraints.Where(c => c.FirstItem == view && c.FirstAttribute == NSLayoutAttribute.Width && c.SecondItem == null).ToList();
@@ -142,7 +142,7 @@ namespace GuiMac.Utils
             view.WidthAnchor.ConstraintEqualTo(width).Active = true;
         }
 
-        public static void RemoveConstraints(NSView view, NSLayoutAttribute layoutAttribute)
+        public static void RemoveConstraints(this NSView view, NSLayoutAttribute layoutAttribute)
         {
             foreach (var constraint in view.Superview.Constraints)
             {
@@ -225,7 +225,7 @@ namespace GuiMac.Utils
             }
         }
 
-        public static void SetCheckBoxImage(NSButton button, NSCellStateValue state)
+        public static void SetCheckBoxImage(this NSButton button, NSCellStateValue state)
         {
             if (state == NSCellStateValue.Mixed)
             {
@@ -370,24 +370,24 @@ namespace GuiMac.Utils
         }
 
 
-        public static void UpdateButtonState(NSButton button, string image, bool state, bool forceHighlight)
+        public static void UpdateButtonState(this NSButton button, string image, bool state, bool forceHighlight)
         {
             button.State = state ? NSCellStateValue.On : NSCellStateValue.Off;
             var highlight = button.State == NSCellStateValue.On || forceHighlight;
             UpdateImageHighlight(button, image, highlight);
         }
 
-        public static void UpdateImageHighlight(NSButton view, string image, bool highlight)
+        public static void UpdateImageHighlight(this NSButton view, string image, bool highlight)
         {
             view.Image = highlight ? ImageUtils.ColorSignatureBlue(NSImage.ImageNamed(image)) : ImageUtils.ColorGrey(NSImage.ImageNamed(image));
         }
         
-        public static void UpdateImageHighlight(NSImageView view, string image, bool highlight)
+        public static void UpdateImageHighlight(this NSImageView view, string image, bool highlight)
         {
             UpdateImageHighlight(view, NSImage.ImageNamed(image), highlight);
         }
                
-        public static void UpdateImageHighlight(NSImageView view, NSImage image, bool highlight)
+        public static void UpdateImageHighlight(this NSImageView view, NSImage image, bool highlight)
         {
             view.Image = highlight ? ImageUtils.ColorSignatureBlue(image) : ImageUtils.ColorGrey(image);
         }

@@ -11,7 +11,6 @@ using Shared;
 using System;
 using System.Threading.Tasks;
 using Util;
-using Util.Base;
 
 namespace GuiMac.GUI_Classes.UpdaterService
 {

@@ -97,7 +97,7 @@ namespace GuiMac.GUI_Classes.UpdaterService
             }
 
             AlertWindowUtils.ShowModalConfirmation(Resources.Sparkle_CloseAppAndInstallUpdate,
-                action: () => { StartUpdateInstallationAsync(_packagePath, quitAction, cancelAction, viewController); },
+                okAction: () => { StartUpdateInstallationAsync(_packagePath, quitAction, cancelAction, viewController); },
                 cancelAction: () => { cancelAction(); });
         }
 

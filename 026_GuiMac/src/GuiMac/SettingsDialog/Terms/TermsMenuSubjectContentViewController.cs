@@ -67,7 +67,7 @@ namespace GuiMac.SettingsDialog.Terms
                     controller.Item = publisherItem;
                     _contentControllers.Add(controller);
                 }
-                else if (item is TermsItem termsItem)
+                else if (item is Model.TermsItem termsItem)
                 {
                     var controller = contentStoryboard.InstantiateControllerWithIdentifier("TermsMenuTermItemViewControllerId") as TermsMenuTermItemViewController;
                     controller.ModelSelectedChanged += ModelSelected;
@@ -77,7 +77,7 @@ namespace GuiMac.SettingsDialog.Terms
                 }
             }
             
-            ViewUtils.BuildContentView(View, ContentBox, _contentControllers);
+            ViewUtils.BuildContentView(View, ContentBox, _contentControllers, 30f, 0f);
 
             foreach (var controller in _contentControllers)
             {

@@ -2,14 +2,12 @@ namespace GuiMac.SettingsDialog.Terms
 {
     using System;
     using AppKit;
-    using Gui.SettingsDialog;
     using Foundation;
     using ObjCRuntime;
-    using Saplin.Controls;
-    using Guis.Common.SettingsDialog.Terms.Model;
     using Model;
     using Util;
     using Utils;
+    using IntoWords = GuiMac;
 
     [Register("TermsMenuTermItemViewController")]
     public class TermsMenuTermItemViewController : BaseSubjectContentItemViewController, IHasSelectableItem

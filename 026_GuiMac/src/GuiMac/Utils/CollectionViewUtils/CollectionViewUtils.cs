@@ -7,6 +7,8 @@ using Foundation;
 
 namespace GuiMac.Utils.CollectionViewUtils;
 
+using Type = System.Type;
+
 public static class CollectionViewUtils
 {
     public const float DefaultPadding = 5f;

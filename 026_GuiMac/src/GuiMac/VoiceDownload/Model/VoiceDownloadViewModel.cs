@@ -23,7 +23,7 @@ public class InstallPackageViewModel
 
 	private void Translate()
 	{
-		switch (StringExtensions.ExtractLanguageCode(InstallInfo.Locale).ToLower()) 
+		switch (StringUtil.ExtractLanguageCode(InstallInfo.Locale).ToLower()) 
 		{
 			case "da":
 				Title = Resources.Danish;

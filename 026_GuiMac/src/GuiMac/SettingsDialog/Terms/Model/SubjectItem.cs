@@ -1,6 +1,7 @@
 using System;
 using AppKit;
 using Shared;
+using Shared.ViewModels;
 using System.Runtime.InteropServices;
 
 namespace GuiMac.SettingsDialog.Terms.Model

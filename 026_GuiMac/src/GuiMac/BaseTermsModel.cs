@@ -1,0 +1,71 @@
+using Foundation;
+
+namespace GuiMac {
+    public class BaseTermsModel : NSObject {
+        private string _id;
+        private string _name;
+        private string _heading;
+        private bool _isSystemTerm;
+        private bool _selected;
+
+        [Export ("Id")]
+        public string Id
+        {
+            get { return _id; }
+            set {
+                WillChangeValue ("Id");
+                _id = value;
+                DidChangeValue ("Id");
+            }
+        }
+
+        [Export ("Name")]
+        public string Name
+        {
+            get { return _name; }
+            set {
+                WillChangeValue ("Name");
+                _name = value;
+                DidChangeValue ("Name");
+            }
+        }
+
+        [Export ("Heading")]
+        public string Heading
+        {
+            get { return _heading; }
+            set {
+                WillChangeValue ("Heading");
+                _heading = value;
+                DidChangeValue ("Heading");
+            }
+        }
+
+        [Export ("IsSystemTerm")]
+        public bool IsSystemTerm
+        {
+            get { return _isSystemTerm; }
+            set {
+                WillChangeValue ("IsSystemTerm");
+                _isSystemTerm = value;
+                DidChangeValue ("IsSystemTerm");
+            }
+        }
+
+        [Export ("Selected")]
+        public bool Selected
+        {
+            get { return _selected; }
+            set {
+                WillChangeValue ("Selected");
+                _selected = value;
+                DidChangeValue ("Selected");
+            }
+        }
+
+        public bool ItemIsSelected ()
+        {
+            return Selected;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using AppKit;
+using Foundation;
+
+namespace GuiMac.SettingsDialog
+{
+	/// <summary>
+	/// Opens the rule group that the user selects in one of the alternative rules lists.
+	/// </summary>
+	public class RuleCollectionViewDelegate : NSCollectionViewDelegateFlowLayout
+	{
+		public SettingsSpellingAidViewController ParentViewController { get; set; }
+
+		public RuleCollectionViewDelegate (SettingsSpellingAidViewController parentViewController)
+		{
+			ParentViewController = parentViewController;
+		}
+
+		public override void ItemsSelected (NSCollectionView collectionView, NSSet indexPaths)
+		{
+			var paths = indexPaths.ToArray<NSIndexPath> ();
+			if (paths.Length == 0 || !(collectionView.DataSource is RulesCollectionViewDataSource dataSource)) {
+				return;
+			}
+
+			var index = (int)paths [0].Item;
+			if (index < dataSource.Data.Count) {
+				ParentViewController.RuleClicked (dataSource.Data [index]);
+			}
+		}
+	}
+}
