@@ -47,7 +47,7 @@ namespace Grammar
         public async Task<IAnalysisRequest> ProcessText(AnalysisProcessSettings settings)
         {
             var (errorType, request) = await _grammarService.ProcessText(settings.Text, settings.LanguageCode, settings.AnalysisMode);
-            if (errorType == ErrorTypes.Application)
+            if (errorType != ErrorTypes.None)
             {
                 CallServiceError?.Invoke(this, errorType);
                 return null;
@@ -120,7 +120,7 @@ namespace Grammar
                 }
 
                 var (errorType, result) = await _grammarService.GetResult(request.Identifier);
-                if (errorType == ErrorTypes.Application)
+                if (errorType != ErrorTypes.None)
                 {
                     CallServiceError?.Invoke(this, errorType);
                     return null;
@@ -172,7 +172,7 @@ namespace Grammar
             }
 
             var (errorType, result) = await _grammarService.GetResult(request.Identifier);
-            if (errorType == ErrorTypes.Application)
+            if (errorType != ErrorTypes.None)
             {
                 CallServiceError?.Invoke(this, errorType);
                 return (null, null);
@@ -299,7 +299,7 @@ namespace Grammar
         private async Task<bool> Init()
         {
             var (errorType, languages) = await _grammarService.GetGrammarLanguages();
-            if (errorType == ErrorTypes.Application)
+            if (errorType != ErrorTypes.None)
             {
                 CallServiceError?.Invoke(this, errorType);
                 return false;
@@ -317,7 +317,7 @@ namespace Grammar
             }
 
             var (errorType, request) = await _grammarService.GetRequestStatus(id); ;
-            if (errorType == ErrorTypes.Application)
+            if (errorType != ErrorTypes.None)
             {
                 CallServiceError?.Invoke(this, errorType);
                 return null;

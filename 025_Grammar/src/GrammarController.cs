@@ -143,13 +143,14 @@ namespace Grammar
             _timer.Stop();
             _currentRequest = await _grammar.GetRequestStatus(_currentRequest.Identifier);
 
-            if (_currentRequest?.State == AnalysisRequestState.Queued || _currentRequest?.State == AnalysisRequestState.Running)
+            if (_currentRequest?.State == AnalysisRequestState.Queued || _currentRequest?.State == AnalysisRequestState.Running
+                || _currentRequest?.State == AnalysisRequestState.Requesting || _currentRequest?.State == AnalysisRequestState.Processing)
             {
                 _timer.Start();
                 return;
             }
 
-            if (_currentRequest?.State == AnalysisRequestState.None
+            if (_currentRequest == null || _currentRequest.State == AnalysisRequestState.None
                 || _currentRequest?.State == AnalysisRequestState.Failed)
             {
                 _log.LogDebug(GetType(), "Analysis Failed");

@@ -28,7 +28,8 @@ namespace Grammar
 
       try
       {
-        while ((state == AnalysisRequestState.Requesting || state == AnalysisRequestState.Processing) && !cancellationToken.IsCancellationRequested)
+        while ((state == AnalysisRequestState.Requesting || state == AnalysisRequestState.Processing
+          || state == AnalysisRequestState.Queued || state == AnalysisRequestState.Running) && !cancellationToken.IsCancellationRequested)
         {
           await Task.Delay(1000);
 
