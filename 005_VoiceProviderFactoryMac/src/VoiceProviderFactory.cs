@@ -30,12 +30,12 @@ namespace VoiceProviderFactoryMac
 
         public IReader GetReaderControllerOffline()
         {
-            return new ReaderControllerMac(_log, GetVoiceProviderOffline());
+            return new ReaderControllerMac(_log, null, GetVoiceProviderOffline());
         }
 
         public IReader GetReaderControllerOnline()
         {
-            return new ReaderControllerOnline(_log, GetVoiceProviderOnline());
+            return new ReaderControllerOnline(_log, null, GetVoiceProviderOnline());
         }
 
     }

@@ -13,12 +13,12 @@ public class VoiceProviderMac : VoiceProvider
     private readonly List<IVoice> _allVoices;
     private readonly ILog _log;
     private readonly NuanceVoiceProvider _nuanceVoiceProvider;
-    private readonly SystemVoiceProviderMac _systemVoiceProviderMac;
+    private readonly SystemVoices.SystemVoiceProviderMac _systemVoiceProviderMac;
 
     public VoiceProviderMac(ILog log, IResourceManager resourceManager, IAudioPlayer audioPlayer)
     {
         _log = log;
-        _systemVoiceProviderMac = new SystemVoiceProviderMac(log, resourceManager);
+        _systemVoiceProviderMac = new SystemVoices.SystemVoiceProviderMac(log, resourceManager);
         _nuanceVoiceProvider = new NuanceVoiceProvider(log, resourceManager, new NuanceVoiceXmlInfoReader(log, resourceManager));
         _allVoices = [];
 

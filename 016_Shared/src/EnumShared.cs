@@ -62,10 +62,11 @@ namespace Shared
 		Console,
 		FAVORITE,
 		BUILTIN,
-		Remote,
 		Neural,
 		AutomaticHq,
 		Eloquence,
-		System = SystemVoiceMac
+		System = SystemVoiceMac,
+		// The voice that takes the macOS synthesizer's embedded commands (VoiceExtension).
+		Remote = SystemVoiceMac
 	}
 }

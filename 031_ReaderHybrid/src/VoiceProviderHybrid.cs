@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Online.Services;
 using VoiceService = Online.Services.VoiceService;
+using VoiceType = Shared.VoiceType;
 
 namespace ReaderHybrid
 {
@@ -16,7 +17,7 @@ namespace ReaderHybrid
         private readonly IVoiceProvider _voiceProviderOffline;
         private readonly ILog _log;
         private readonly Shared.IResourceManager _resourceManager;
-        private Shared.Interfaces.IVoice _lastVoice;
+        private IVoice _lastVoice;
 
         private readonly List<IVoice> _allVoices = new List<IVoice>();
 
@@ -40,7 +41,7 @@ namespace ReaderHybrid
 
         public override IVoice GetVoiceFromVoiceData(VoiceData voiceData)
         {
-            Shared.Interfaces.IVoice retrievedVoice = null;
+            IVoice retrievedVoice = null;
 
             retrievedVoice = GetAllAvailableVoices().FirstOrDefault(voice => voice.Identifier == voiceData.Identifier);
 
@@ -115,7 +116,7 @@ namespace ReaderHybrid
                 }
             }
 
-            _allVoices.Sort(delegate (Shared.Interfaces.IVoice a, Shared.Interfaces.IVoice b) { return (b.VoiceType == VoiceType.Online).CompareTo(a.VoiceType == VoiceType.Online); });
+            _allVoices.Sort(delegate (IVoice a, IVoice b) { return (b.VoiceType == VoiceType.Online).CompareTo(a.VoiceType == VoiceType.Online); });
             return loadedSuccessfully;
         }
 

@@ -272,7 +272,7 @@ namespace ReaderMac.SystemVoices
         {
             _log.LogStandard(GetType(), "Load");
             // make sure we are using the correct identifier. check our static value
-            if (_activeIdentifier == identifier)
+            if (_activeIdentifier == identifier && _activeVoice.Delegate == this)
             {
                 return;
             }
