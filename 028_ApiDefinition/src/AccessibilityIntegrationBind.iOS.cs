@@ -6,6 +6,7 @@ using Foundation;
 using ObjCRuntime;
 using CoreGraphics;
 using CoreFoundation;
+using ApiDefinition;
 
 namespace ApiDefinition
 {

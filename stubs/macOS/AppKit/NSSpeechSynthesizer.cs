@@ -1,7 +1,6 @@
 // Stand-in (macOS frameworks): AppKit.NSSpeechSynthesizer, a speech device without sound. It offers one system voice;
 // speaking reports done to the delegate right away, speaking to a file writes a WAV file of silence.
 using System;
-using System.IO;
 using Foundation;
 
 namespace AppKit
@@ -9,7 +8,6 @@ namespace AppKit
     public enum NSSpeechBoundary
     {
         Immediate = 0,
-        Word = 1,
         Sentence = 2
     }
 
@@ -92,22 +90,7 @@ namespace AppKit
 
         public bool StartSpeakingStringtoURL(string text, NSUrl url)
         {
-            // A WAV file of 22050 Hz, 16-bit mono with no samples.
-            using (var writer = new BinaryWriter(File.Create(url.Path)))
-            {
-                writer.Write("RIFF"u8);
-                writer.Write(36);
-                writer.Write("WAVEfmt "u8);
-                writer.Write(16);
-                writer.Write((short)1);
-                writer.Write((short)1);
-                writer.Write(22050);
-                writer.Write(44100);
-                writer.Write((short)2);
-                writer.Write((short)16);
-                writer.Write("data"u8);
-                writer.Write(0);
-            }
+            AVFoundation.Silence.WriteWav(url.Path, 22050, 1, 16);
             ReportDone();
             return true;
         }

@@ -1,5 +1,5 @@
-// Stand-in (macOS frameworks): Foundation.NSBundle. The program's folder is its bundle; InfoDictionary is read from
-// the Info.plist shipped there (empty when there is none).
+// Stand-in (macOS frameworks): Foundation.NSBundle. The program's folder is its bundle and its resource folder
+// (storyboards, nibs); InfoDictionary is read from the Info.plist shipped there (empty when there is none).
 using System;
 using System.IO;
 
@@ -13,6 +13,7 @@ namespace Foundation
 
         NSBundle(string bundlePath)
         {
+            ResourcePath = bundlePath.TrimEnd(Path.DirectorySeparatorChar);
             _infoDictionary = new Lazy<NSDictionary>(() =>
             {
                 var path = Path.Combine(bundlePath, "Info.plist");
@@ -23,6 +24,8 @@ namespace Foundation
         public static NSBundle MainBundle => _mainBundle.Value;
 
         public NSDictionary InfoDictionary => _infoDictionary.Value;
+
+        public string ResourcePath { get; }
 
         public string BundleIdentifier => InfoDictionary["CFBundleIdentifier"]?.ToString();
     }

@@ -1,4 +1,4 @@
-// Stand-in (macOS frameworks): Foundation.NSDictionary, objects by key; an absent key gives null.
+// Stand-in (macOS frameworks): Foundation.NSDictionary and NSMutableDictionary, objects by key; an absent key gives null.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,12 +12,52 @@ namespace Foundation
         {
         }
 
+        public NSDictionary(NSDictionary other)
+        {
+            foreach (var pair in other.Items)
+            {
+                Items[pair.Key] = pair.Value;
+            }
+        }
+
         public NSObject this[NSObject key] => key != null && Items.TryGetValue(key, out var value) ? value : null;
 
+        public NSObject this[NSString key] => this[(NSObject)key];
+
         public NSObject this[string key] => this[(NSObject)new NSString(key)];
+
+        public override NSObject ValueForKey(NSString key) => this[key];
 
         public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator() => Items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class NSMutableDictionary : NSDictionary
+    {
+        public NSMutableDictionary()
+        {
+        }
+
+        public NSMutableDictionary(NSDictionary other) : base(other)
+        {
+        }
+
+        public new NSObject this[NSObject key]
+        {
+            get => base[key];
+            set => Items[key] = value;
+        }
+
+        public new NSObject this[NSString key]
+        {
+            get => base[key];
+            set => Items[key] = value;
+        }
+
+        public void Add(NSObject key, NSObject value)
+        {
+            Items[key] = value;
+        }
     }
 }

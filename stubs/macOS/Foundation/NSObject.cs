@@ -1,7 +1,9 @@
 // Stand-in (macOS frameworks): Foundation.NSObject, the base of every object. Each object gets a handle under which
 // Runtime.GetNSObject and NSString.FromHandle find it again; it keeps what is set on it and draws or sends nothing.
+// Bindings made for the Objective-C runtime (ClassHandle, InitializeHandle) run against the native stand-in.
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
 using ObjCRuntime;
 
@@ -23,16 +25,25 @@ namespace Foundation
         {
         }
 
-        protected NSObject(IntPtr handle)
+        protected internal NSObject(IntPtr handle)
         {
             _handle = Register(this, handle);
         }
 
-        protected NSObject(NativeHandle handle) : this((IntPtr)handle)
+        protected internal NSObject(NativeHandle handle) : this((IntPtr)handle)
         {
         }
 
         public NativeHandle Handle => _handle;
+
+        public virtual NativeHandle ClassHandle => Class.GetHandle(GetType().GetCustomAttribute<RegisterAttribute>(false)?.Name ?? GetType().Name);
+
+        // The stand-in runtime sends a message to the super class with the object itself.
+        public NativeHandle SuperHandle => _handle;
+
+        public bool IsDirectBinding { get; protected set; } = true;
+
+        public NSObject Self => this;
 
         public static NSObject FromObject(object obj)
         {
@@ -53,6 +64,48 @@ namespace Foundation
                 default:
                     throw new ArgumentException($"Can not box {obj.GetType()} into an NSObject");
             }
+        }
+
+        protected void InitializeHandle(NativeHandle handle, string initSelector)
+        {
+            if (handle == NativeHandle.Zero)
+            {
+                throw new Exception($"Could not initialize an instance of the type '{GetType()}': the native '{initSelector}' method returned nil.");
+            }
+            if (handle != _handle)
+            {
+                _objects.TryRemove(_handle, out _);
+                _handle = Register(this, handle);
+            }
+        }
+
+        public virtual void AwakeFromNib()
+        {
+        }
+
+        // Key-value coding: a dictionary answers for its keys, any other object for its public properties.
+        public virtual NSObject ValueForKey(NSString key)
+        {
+            var property = GetType().GetProperty(key.ToString(), BindingFlags.Public | BindingFlags.Instance);
+            return property == null ? null : FromObject(property.GetValue(this));
+        }
+
+        public NSDictionary GetDictionaryOfValuesFromKeys(NSString[] keys)
+        {
+            var values = new NSDictionary();
+            foreach (var key in keys)
+            {
+                values.Items[key] = ValueForKey(key);
+            }
+            return values;
+        }
+
+        public virtual void WillChangeValue(string forKey)
+        {
+        }
+
+        public virtual void DidChangeValue(string forKey)
+        {
         }
 
         public void InvokeOnMainThread(Action action)

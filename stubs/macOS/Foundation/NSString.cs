@@ -1,5 +1,8 @@
-// Stand-in (macOS frameworks): Foundation.NSString, an immutable string that compares by value.
+// Stand-in (macOS frameworks): Foundation.NSString, an immutable string that compares by value; its size when drawn
+// is estimated from the font's point size (the stand-in has no fonts).
 using System;
+using AppKit;
+using CoreGraphics;
 
 namespace Foundation
 {
@@ -20,6 +23,10 @@ namespace Foundation
         {
             return Lookup(handle)?.ToString();
         }
+
+        public CGSize StringSize(NSStringAttributes attributes) => NSFont.Measure(_value, attributes?.Font);
+
+        public CGSize StringSize(NSDictionary attributes) => NSFont.Measure(_value, attributes?[NSStringAttributeKey.Font] as NSFont);
 
         public static implicit operator string(NSString str) => str?._value;
 

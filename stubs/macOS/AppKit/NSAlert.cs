@@ -1,0 +1,74 @@
+// Stand-in (macOS frameworks): AppKit.NSAlert and NSPasteboard. Nobody can answer an alert: running it returns at once
+// with its first button (the default one, as pressing Return would). The pasteboard holds what this process puts on it
+// (no other program copies anything).
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+
+namespace AppKit
+{
+    public enum NSAlertStyle : ulong
+    {
+        Warning = 0,
+        Informational = 1,
+        Critical = 2
+    }
+
+    public enum NSAlertButtonReturn : long
+    {
+        First = 1000,
+        Second = 1001
+    }
+
+    public class NSAlert : NSObject
+    {
+        public string MessageText { get; set; } = string.Empty;
+
+        public string InformativeText { get; set; } = string.Empty;
+
+        public NSAlertStyle AlertStyle { get; set; }
+
+        public NSImage Icon { get; set; }
+
+        public NSView AccessoryView { get; set; }
+
+        public bool ShowsSuppressionButton { get; set; }
+
+        public NSButton SuppressionButton { get; } = new NSButton();
+
+        public NSPanel Window { get; } = new NSPanel();
+
+        public NSButton AddButton(string title) => new NSButton { Title = title };
+
+        public nint RunModal() => (nint)NSAlertButtonReturn.First;
+
+        public nint RunSheetModal(NSWindow window) => RunModal();
+    }
+
+    public class NSPasteboard : NSObject
+    {
+        readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+
+        public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard();
+
+        public static string NSPasteboardTypeString => "public.utf8-plain-text";
+
+        public nint ChangeCount { get; private set; }
+
+        public string[] Types => _strings.Keys.ToArray();
+
+        public nint ClearContents()
+        {
+            _strings.Clear();
+            return ++ChangeCount;
+        }
+
+        public bool SetStringForType(string str, string dataType)
+        {
+            _strings[dataType] = str;
+            return true;
+        }
+
+        public string GetStringForType(string dataType) => _strings.TryGetValue(dataType, out var value) ? value : null;
+    }
+}
