@@ -46,7 +46,7 @@ namespace Tests.ReaderMacTests
         }
 
         [Fact]
-        public async Task ReadingAText_SpeaksItSentenceBySentenceThenStops_WithEachVoiceTheProfileGives()
+        public async Task ReadingAText_HighlightsEachWordAtTheSyncMarkTheVoiceReachesThenStops_WithEachVoiceTheProfileGives()
         {
             var provider = await LoadedProvider();
             var reader = new ReaderControllerMac(_log, null, provider);
@@ -55,13 +55,13 @@ namespace Tests.ReaderMacTests
             {
                 var events = new List<string>();
                 var finished = Finished(reader, events);
-                reader.ReaderConfigChanged(null, Config(provider, config => config.Highlight.SetSentence()));
+                reader.ReaderConfigChanged(null, Config(provider, config => config.Highlight.SetWord()));
                 var page = new Page(Text);
 
                 reader.TextRequest(null, page);
                 await finished.WaitAsync(Limit);
 
-                Assert.Equal(new[] { (0, 12), (13, 23), (23, 23) }, page.Highlights);
+                Assert.Equal(new[] { (0, 3), (4, 7), (8, 12), (13, 19), (20, 23), (23, 23) }, page.Highlights);
                 Assert.Contains("stopped", events);
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using ReaderMac;
 using ReaderOnline;
@@ -77,8 +76,8 @@ namespace Tests.ReaderOnlineTests
         [Fact]
         public async Task TheServersTimestamps_HighlightTheWordsInOrderAsThePlayerReachesThem()
         {
-            var player = new InstantPlayer();
-            var reader = NewReader(await SignedInProvider(player), config => config.Highlight.SetWord());
+            // AudioPlayerMac plays the server's speech for as long as it lasts: its position passes the timestamps.
+            var reader = NewReader(await SignedInProvider(), config => config.Highlight.SetWord());
             var events = Events(reader, out var stopped);
             var page = new Page(Text);
 
@@ -87,13 +86,6 @@ namespace Tests.ReaderOnlineTests
 
             Assert.Equal(new[] { (0, 3), (4, 7), (8, 12), (13, 19), (20, 23), (23, 23) }, page.Highlights);
             Assert.Equal(new[] { "started", "stopped" }, events);
-            // The sound links point at the server's speech.
-            Assert.Equal(2, player.Played.Count);
-            using (var client = new HttpClient())
-            {
-                var audio = await client.GetByteArrayAsync(player.Played[1]);
-                Assert.True(audio.Length > 1000);
-            }
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 // Stand-in (macOS frameworks): AppKit.NSSpeechSynthesizer, a speech device without sound. It offers one system voice;
-// speaking reports done to the delegate right away, speaking to a file writes a WAV file of silence.
+// speaking reports to the delegate right away each embedded [[sync N]] command of the text (its number, in order), then
+// done; speaking to a file writes a WAV file of silence.
 using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Foundation;
 
 namespace AppKit
@@ -49,6 +52,7 @@ namespace AppKit
     public class NSSpeechSynthesizer : NSObject
     {
         const string DefaultVoice = "com.apple.speech.synthesis.voice.sara";
+        static readonly Regex SyncCommand = new Regex(@"\[\[\s*sync\s+(?:0x([0-9a-fA-F]{1,8})|([0-9]{1,10}))\s*\]\]");
 
         public NSSpeechSynthesizer() : this(DefaultVoice)
         {
@@ -84,14 +88,20 @@ namespace AppKit
 
         public bool StartSpeakingString(string text)
         {
-            ReportDone();
+            var messages = new List<string>();
+            foreach (Match command in SyncCommand.Matches(text ?? ""))
+            {
+                var number = command.Groups[1].Success ? Convert.ToInt64(command.Groups[1].Value, 16) : long.Parse(command.Groups[2].Value);
+                messages.Add(number.ToString());
+            }
+            ReportDone(messages);
             return true;
         }
 
         public bool StartSpeakingStringtoURL(string text, NSUrl url)
         {
             AVFoundation.Silence.WriteWav(url.Path, 22050, 1, 16);
-            ReportDone();
+            ReportDone(new List<string>());
             return true;
         }
 
@@ -111,12 +121,19 @@ namespace AppKit
         {
         }
 
-        void ReportDone()
+        void ReportDone(List<string> syncMessages)
         {
             var listener = Delegate;
             if (listener != null)
             {
-                BeginInvokeOnMainThread(() => listener.DidFinishSpeaking(this, true));
+                BeginInvokeOnMainThread(() =>
+                {
+                    foreach (var message in syncMessages)
+                    {
+                        listener.DidEncounterSyncMessage(this, message);
+                    }
+                    listener.DidFinishSpeaking(this, true);
+                });
             }
         }
     }
