@@ -6,6 +6,7 @@
  * only while a user id or session id exists, and every commit runs under one lock.
  */
 using Shared;
+using Shared.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Timers;
@@ -111,7 +112,7 @@ namespace Statistics
                 {
                     timer.Stop();
                 }
-                if (_workerQueue != null)
+                if (_workerQueue != null && !isStopping)
                 {
                     // Pending events are flushed before the queue stops, so they reach it instead
                     // of being left in the list.

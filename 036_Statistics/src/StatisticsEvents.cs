@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Shared;
+using Shared.Interfaces;
 
 namespace Statistics
 {
@@ -9,7 +10,7 @@ namespace Statistics
         private readonly StatisticsEventsHelper _eventsHelper;
 
         private DateTime _startupTime;
-        private Highlight? _highLightStrategy;
+        private string _highLightStrategy;
         private readonly ILog _log;
         private ActiveProgram _currentState;
 
@@ -46,7 +47,7 @@ namespace Statistics
 
         public void MakeOCREventHandler(object sender, OCRProcessSettings setting)
         {
-            if (setting.mode == OCRProcessingModes.MakeOCR)
+            if (setting.Mode == OCRProcessingModes.MakeOCR)
             {
                 AddEvent(_eventsHelper.GetCountEvent(CountProperties.MakeOCR));
             }
@@ -60,15 +61,9 @@ namespace Statistics
         public void ReaderConfigChangedEventHandler(object sender, ReaderConfig config)
         {
             var oldStrategy = _highLightStrategy;
-            _highLightStrategy = new Highlight
-            {
-                None = config.Highlight.None,
-                Paragraph = config.Highlight.Paragraph,
-                Sentence = config.Highlight.Sentence,
-                Word = config.Highlight.Word
-            };
+            _highLightStrategy = config.Highlight.ToString();
 
-            if (!oldStrategy.HasValue)
+            if (oldStrategy == null)
             {
                 return;
             }
@@ -220,6 +215,7 @@ namespace Statistics
                     AddCountEvent(CountProperties.ToggleWordpredictionOn, CountProperties.ToggleWordpredictionOff, state);
                 }
             }
+            _currentState = active;
 
 
         }

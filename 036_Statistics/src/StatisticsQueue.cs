@@ -84,7 +84,7 @@ namespace Statistics
                                 log.LogDebug(GetType(),
                                     $"Resending localstatrecord");
 
-                                _localStatistics.Update(record.RowId, StateEnum.Resending, record.NumRetries++);
+                                _localStatistics.Update(record.RowId, StateEnum.Resending, record.NumRetries + 1);
                                 numResent += 1;
                             }
                             else
