@@ -32,9 +32,9 @@ namespace Tests.ProfilesTests
         }
 
         // As AppDelegate does after a sign-in with a licence key (an empty UserInfo).
-        Task<ProfileController> StartProfiles()
+        Task<ProfileController> StartProfiles(IVoiceProvider voices = null)
         {
-            return ProfileController.CreateAsync(_resources.Log, "da-DK", "da-DK", UserCategory.Eux, _rm, null,
+            return ProfileController.CreateAsync(_resources.Log, "da-DK", "da-DK", UserCategory.Eux, _rm, voices,
                 new SubstitutionRules.SubstitutionRules(_resources.Log, _rm), new UserInfo());
         }
 
@@ -61,6 +61,20 @@ namespace Tests.ProfilesTests
             Assert.Equal("Dansk", profiles.CurrentProfileName);
             Assert.Equal("da-DK", profiles.GetCurrentProfileLocale());
             Assert.Equal(("Dansk", "da-DK"), (changed.profileName, changed.icon));
+        }
+
+        [Fact]
+        public async Task TheProfilesWritingStrategyReachesTheReader()
+        {
+            var profiles = await StartProfiles(new Reader.DummyVoiceProvider());
+            var changed = new TaskCompletionSource<ReaderConfig>();
+            profiles.ReaderConfigChanged += (s, e) => changed.TrySetResult(e);
+
+            profiles.Start();
+            var config = await changed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+            // The shipped profiles say "False; False; False; True; True": read the word and the sentence, no letters.
+            Assert.Equal((false, true, true), (config.Writing.Letter, config.Writing.Word, config.Writing.Sentence));
         }
 
         [Fact]
