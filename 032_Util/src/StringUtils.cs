@@ -8,10 +8,20 @@ namespace Util
 {
     public static class StringUtils
     {
-        // Throws ArgumentException when the text names no member of T (callers fall back on that).
+        // Throws FormatException when the text names no member of T (callers fall back on that), as the GUI's own copy does.
         public static T ConvertStringToEnum<T>(string value) where T : struct
         {
-            return (T)Enum.Parse(typeof(T), value, true);
+            if (!typeof(T).IsEnum || string.IsNullOrEmpty(value))
+            {
+                throw new ArgumentException();
+            }
+
+            if (!Enum.TryParse(value, out T result))
+            {
+                throw new FormatException();
+            }
+
+            return result;
         }
 
         // "Adult,Eux" -> { Adult, Eux }; empty entries are skipped.
