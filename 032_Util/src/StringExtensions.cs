@@ -231,6 +231,12 @@ namespace Util
             return result;
         }
 
+        // "Anna (Enhanced)" -> "Anna": a name without what its parentheses hold
+        public static string RemoveParenthesesContent(this string value)
+        {
+            return value == null ? null : System.Text.RegularExpressions.Regex.Replace(value, @"\s*\([^)]*\)", string.Empty).Trim();
+        }
+
         public static string ExtractLanguageCode(this string value)
         {
             if (string.IsNullOrEmpty(value))

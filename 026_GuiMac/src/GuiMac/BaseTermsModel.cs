@@ -1,7 +1,8 @@
+using System;
 using Foundation;
 
 namespace GuiMac {
-    public class BaseTermsModel : NSObject {
+    public class BaseTermsModel : NSObject, IComparable<BaseTermsModel> {
         private string _id;
         private string _name;
         private string _heading;
@@ -66,6 +67,12 @@ namespace GuiMac {
         public bool ItemIsSelected ()
         {
             return Selected;
+        }
+
+        // Terms lists are listed by name
+        public int CompareTo (BaseTermsModel other)
+        {
+            return string.Compare (Name, other?.Name, StringComparison.CurrentCultureIgnoreCase);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in (macOS frameworks): AppKit.NSAlert and NSPasteboard. Nobody can answer an alert: running it returns at once
-// with its first button (the default one, as pressing Return would). The pasteboard holds what this process puts on it
+// with its first button (the default one, as pressing Return would); its texts go to standard error. The pasteboard holds what this process puts on it
 // (no other program copies anything).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Foundation;
@@ -40,7 +41,11 @@ namespace AppKit
 
         public NSButton AddButton(string title) => new NSButton { Title = title };
 
-        public nint RunModal() => (nint)NSAlertButtonReturn.First;
+        public nint RunModal()
+        {
+            Console.Error.WriteLine($"macOS stand-in: alert \"{MessageText}\" \"{InformativeText}\" answered with its first button");
+            return (nint)NSAlertButtonReturn.First;
+        }
 
         public nint RunSheetModal(NSWindow window) => RunModal();
     }

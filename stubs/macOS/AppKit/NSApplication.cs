@@ -3,8 +3,11 @@
 // class registered as "AppDelegate"; it calls the delegate's DidFinishLaunching and then runs the main thread's loop
 // (the queue behind InvokeOnMainThread, DispatchQueue.MainQueue and the await continuations) until Terminate, which
 // calls WillTerminate. Modal sessions return at once (nobody can answer them): windows are never on a screen.
+// Nobody can answer a window either: when the loop has had nothing to do for IdleTime, the application names on
+// standard error the windows left waiting and terminates, as a user quitting it would.
 using System;
 using System.IO;
+using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -39,6 +42,8 @@ namespace AppKit
             _ = SharedApplication;
         }
 
+        public static TimeSpan IdleTime { get; set; } = TimeSpan.FromSeconds(30);
+
         public static void Main(string[] args)
         {
             var app = SharedApplication;
@@ -50,6 +55,14 @@ namespace AppKit
                     app.Delegate = LoadDelegate();
                 }
                 app.Delegate?.DidFinishLaunching(new NSNotification(app));
+            }, IdleTime, () =>
+            {
+                foreach (var window in NSWindow.All().Where(w => w.IsVisible))
+                {
+                    Console.Error.WriteLine($"macOS stand-in: window {window.ContentViewController?.GetType().Name ?? window.GetType().Name} \"{window.Title}\" waits for a user");
+                }
+                Console.Error.WriteLine($"macOS stand-in: nothing happened for {IdleTime.TotalSeconds} s, nobody can answer: the application terminates");
+                app.Terminate(app);
             });
         }
 

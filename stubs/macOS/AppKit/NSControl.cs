@@ -311,7 +311,12 @@ namespace AppKit
             set => Title = value?.Value ?? string.Empty;
         }
 
-        public NSImage Image { get; set; }
+        // the button's image is its cell's, as in AppKit
+        public NSImage Image
+        {
+            get => Cell.Image;
+            set => Cell.Image = value;
+        }
 
         public NSImage AlternateImage { get; set; }
 

@@ -231,7 +231,7 @@ namespace AppKit
             var name = element.Name switch
             {
                 "customObject" => "NSObject",
-                "customView" => "NSView",
+                "customView" or "containerView" => "NSView",
                 "wkWebView" => "WKWebView",
                 _ => "NS" + char.ToUpperInvariant(element.Name[0]) + element.Name.Substring(1)
             };

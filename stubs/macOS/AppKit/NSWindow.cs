@@ -253,14 +253,25 @@ namespace AppKit
 
         public void OrderFront(NSObject sender)
         {
-            if (IsVisible)
+            if (IsVisible || _appearing)
             {
                 return;
             }
-            ContentViewController?.ViewWillAppear();
-            IsVisible = true;
+            // a view controller that orders its window front while it appears does not start the appearing again
+            _appearing = true;
+            try
+            {
+                ContentViewController?.ViewWillAppear();
+                IsVisible = true;
+            }
+            finally
+            {
+                _appearing = false;
+            }
             ContentViewController?.ViewDidAppear();
         }
+
+        bool _appearing;
 
         public void OrderFrontRegardless() => OrderFront(null);
 

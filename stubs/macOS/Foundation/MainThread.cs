@@ -62,8 +62,9 @@ namespace Foundation
             }
         }
 
-        // Runs the loop on the calling thread, which becomes the main thread, until Quit.
-        internal static void Run(Action start)
+        // Runs the loop on the calling thread, which becomes the main thread, until Quit; onIdle runs each time the
+        // queue has had nothing to do for the idle time.
+        internal static void Run(Action start, TimeSpan idle, Action onIdle)
         {
             var queue = new BlockingCollection<Action>();
             _thread = Thread.CurrentThread;
@@ -73,9 +74,16 @@ namespace Foundation
             try
             {
                 queue.Add(start);
-                foreach (var action in queue.GetConsumingEnumerable())
+                while (!queue.IsCompleted)
                 {
-                    action();
+                    if (queue.TryTake(out var action, idle))
+                    {
+                        action();
+                    }
+                    else if (!queue.IsCompleted)
+                    {
+                        onIdle();
+                    }
                 }
             }
             finally

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using AppKit;
 using Foundation;
 using GuiMac.Utils;
+using GuiMac.Utils.CollectionViewUtils;
 using ObjCRuntime;
 using Shared;
 using Shared.Interfaces;
@@ -68,6 +69,19 @@ namespace GuiMac.SettingsMenu {
 			viewController.Hotkey = hotkey;
 
 			return viewController;
+		}
+
+		// One row for each shortcut the list item can name
+		void BuildScrollView() {
+			var hotkeys = new List<HotKeys> { HotKeys.Read, HotKeys.WordPrediction, HotKeys.ImageReader, HotKeys.ShowHideToolbar,
+				HotKeys.PredictionOpt01, HotKeys.PredictionOpt02, HotKeys.PredictionOpt03, HotKeys.PredictionOpt04, HotKeys.PredictionOpt05,
+				HotKeys.PredictionOpt06, HotKeys.PredictionOpt07, HotKeys.PredictionOpt08, HotKeys.PredictionOpt09, HotKeys.PredictionOpt10 };
+			_shortcutListItemControllers.Clear();
+
+			var collectionView = CollectionViewUtils.BuildCollectionView(ScrollView, minimumLineSpacing: 10);
+			collectionView.DataSource = new ControllerCollectionViewDataSource<HotKeys, ItemControllers.SettingsMenuShortcutsListItemViewController>(hotkeys, InstantiateListItemViewController);
+			collectionView.Delegate = new StandardCollectionViewDelegate(rowHeight: 30, padding: 5);
+			collectionView.ReloadData();
 		}
 
 		void ResetHotkeys() {
