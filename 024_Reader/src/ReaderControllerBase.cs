@@ -99,9 +99,7 @@ namespace Reader
 
         public void Start(IResourceManager resources, IState settings)
         {
-            settings.ReaderCommandSend += Command;
-            Started += settings.ReaderStarted;
-            Stopped += settings.ReaderStopped;
+            // QuadeRex's Core.Start joins the reader to the state, as it does every other part.
         }
 
         public void Close()
