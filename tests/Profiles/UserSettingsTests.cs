@@ -91,7 +91,7 @@ namespace Tests.ProfilesTests
             var again = await StartSettings();
             Assert.Equal("False", again.GetUserSettings(SettingsKeys.TopMost));
             Assert.Equal((KeyCode.D0, 0), (HotKey(again, HotKeys.Button1).HotkeyCode, HotKey(again, HotKeys.Button1).Modifiers));
-            Assert.Equal(KeyCode.None, settings.GetDefaultHotKey(HotKeys.ImageReader).HotkeyCode);
+            Assert.Equal(KeyCode.None, settings.GetDefaultHotKey(HotKeys.RotateCorrect).HotkeyCode);
         }
 
         [Fact]
