@@ -15,7 +15,8 @@ namespace Shared
         ON = On,
         Active = On,
         BTrue = On,
-        Enabled = On,
+        /// <summary>Added to a state (|=) when a command is sent: it adds no bit, the state stays until the component reports it.</summary>
+        Enabled = 0,
         ToggleOn = On,
         UnknownState = Undefined,
         BUnknown = Undefined

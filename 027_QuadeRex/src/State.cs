@@ -49,8 +49,8 @@ namespace QuadeRex
             _log?.LogCritical(GetType(), "Called");
 
             //Layout:
-            Layout.ButtonsProfileFull = new List<BName> {BName.BuildIn, BName.ReadC, BName.Pause, BName.Stop, BName.TechnicalDictionary, BName.Prediction, BName.PredictionTopic,BName.CdOrdDictionary,BName.OCR, BName.ImageReader, BName.SaveAudio};
-            Layout.ButtonsProfileShort = new List<BName> {BName.BuildIn, BName.Pause, BName.Stop, BName.Prediction };
+            Layout.ButtonsProfileFull = new List<BName> {BName.More, BName.ProfileOpen, BName.ProfileSettings, BName.ReadSpeedSetting, BName.Speed, BName.WordPrediction, BName.BtnPredictionLowercase, BName.Grammar, BName.TTSSettings, BName.Support, BName.SpeechToText, BName.Minimized};
+            Layout.ButtonsProfileShort = new List<BName> {BName.ReadSpeedSetting, BName.WordPrediction };
             Layout.ShowTitle = false;
             Layout.ButtonSizeWidthMin = 40;
             Layout.ButtonSizeHeightMin = Layout.ButtonSizeWidthMin;

@@ -9,6 +9,7 @@ using GuiMac;
 using Shared;
 using Tests.Support;
 using Xunit;
+using static Tests.Gui.RunningProgram;
 
 namespace Tests.Gui
 {
@@ -20,12 +21,6 @@ namespace Tests.Gui
     [Collection("Online server")]
     public class ProgramTests
     {
-        static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
-        static readonly SemaphoreSlim Once = new SemaphoreSlim(1);
-        static AppDelegate _started;
-        static NSWindow _signInAtStart, _mainAtStart;
-        static ViewController _main;
-
         readonly OnlineServer _server;
 
         public ProgramTests(OnlineServer server)
@@ -33,48 +28,7 @@ namespace Tests.Gui
             _server = server;
         }
 
-        // Runs the program until nobody answers it any more: it stops at the sign-in window.
-        static AppDelegate Start()
-        {
-            lock (Once)
-            {
-                if (_started == null)
-                {
-                    NSApplication.IdleTime = TimeSpan.FromSeconds(5);
-                    NSApplication.Main(new string[0]);
-                    _started = (AppDelegate)NSApplication.SharedApplication.Delegate;
-                    _signInAtStart = Shown<GuiMac.RENMEMEXDialog.RENMEMEXViewController>();
-                    _mainAtStart = Shown<ViewController>();
-                }
-                return _started;
-            }
-        }
-
-        static NSWindow Shown<T>()
-        {
-            return NSApplication.SharedApplication.Windows.FirstOrDefault(w => w.IsVisible && w.ContentViewController is T);
-        }
-
-        async Task<ViewController> MainWindow()
-        {
-            await Once.WaitAsync();
-            try
-            {
-                if (_main == null)
-                {
-                    var app = Start();
-                    await _server.SignIn(app.ResourceManager);
-                    var loginSucceeded = typeof(AppDelegate).GetMethod("LoginSucceeded", BindingFlags.Instance | BindingFlags.NonPublic);
-                    await AsyncVoid.Run(() => loginSucceeded.Invoke(app, new object[] { app, EventArgs.Empty })).WaitAsync(Wait);
-                    _main = (ViewController)Shown<ViewController>()?.ContentViewController;
-                }
-                return _main;
-            }
-            finally
-            {
-                Once.Release();
-            }
-        }
+        Task<ViewController> MainWindow() => RunningProgram.MainWindow(_server);
 
         [Fact]
         public void DidFinishLaunching_WithoutAStoredLicenceKey_GoesOnToSignIn()
@@ -83,11 +37,11 @@ namespace Tests.Gui
             rm.SaveLicenseKey("");
             rm.SetRememberMe(false);
 
-            var app = Start();
+            var app = RunningProgram.Start();
 
             Assert.Equal("", app.ResourceManager.GetLicenseKey());
-            Assert.NotNull(_signInAtStart);
-            Assert.Null(_mainAtStart);
+            Assert.NotNull(RunningProgram.SignInAtStart);
+            Assert.Null(RunningProgram.MainAtStart);
         }
 
         [Fact]
@@ -99,26 +53,45 @@ namespace Tests.Gui
             Assert.Null(Shown<GuiMac.RENMEMEXDialog.RENMEMEXViewController>());
         }
 
-        // The toolbar's play button reads the text of the program in focus, as the desktop integration announced it;
-        // with no text there the reader says so and the GUI shows its info popup.
-        [Theory]
-        [InlineData("Hej verden.", true)]
-        [InlineData(" ", false)]
-        public async Task PlayButton_ReadsTheTextInFocus_OrShowsTheInfoPopup(string text, bool reads)
+        // The toolbar State lays out is the one the Mac ViewController declares: its buttons stand in the main view,
+        // but for speech to text and grammar, which the stand-in sign-in grants no access to.
+        [Fact]
+        public async Task MainView_HoldsTheToolbarButtons()
         {
             var main = await MainWindow();
-            var reader = Reader(main);
+
+            var shown = main.View.Subviews.OfType<Button>().Select(b => b.Id).ToList();
+
+            Assert.Equal(new[] { BName.CdordMenu, BName.More, BName.ProfileOpen, BName.ProfileSettings, BName.ReadSpeedSetting, BName.Speed,
+                BName.WordPrediction, BName.BtnPredictionLowercase, BName.TTSSettings, BName.Support, BName.Minimized }, shown);
+        }
+
+        // The toolbar's play button reads the text of the program in focus, as the desktop integration announced it;
+        // with no text there the reader says so and the GUI shows its info popup, and the next click reads again.
+        [Fact]
+        public async Task PlayButton_WithNoTextShowsTheInfoPopup_ThenReadsTheTextInFocus()
+        {
+            var main = await MainWindow();
+            var reader = RunningProgram.Reader(main);
             var started = 0;
             EventHandler count = (s, e) => started++;
             reader.Started += count;
+            // What DesktopController raises when a program with this text gets the focus
+            var focus = (EventHandler<IText>)Field(Field(main, "_desktopI"), "ContextChanged");
             try
             {
-                // What DesktopController raises when a program with this text gets the focus
-                ((EventHandler<IText>)Field(Field(main, "_desktopI"), "ContextChanged"))(main, new SimpleText("da-DK", text));
+                focus(main, new SimpleText("da-DK", " "));
                 await Click(main, BName.ReadSpeedSetting);
 
-                Assert.Equal(reads, started > 0);
-                Assert.Equal(!reads, Shown<InfoPopupViewController>() != null);
+                Assert.Equal(0, started);
+                Assert.NotNull(Shown<InfoPopupViewController>());
+                Shown<InfoPopupViewController>().OrderOut(null);
+
+                focus(main, new SimpleText("da-DK", "Hej verden."));
+                await Click(main, BName.ReadSpeedSetting);
+
+                Assert.True(started > 0);
+                Assert.Null(Shown<InfoPopupViewController>());
             }
             finally
             {
@@ -146,7 +119,7 @@ namespace Tests.Gui
         public async Task StartOCR_HandsTheTextOfTheImageToTheReader()
         {
             var main = await MainWindow();
-            var reader = Reader(main);
+            var reader = RunningProgram.Reader(main);
             var input = Path.GetTempFileName() + ".PNG";
             File.Copy(Path.Combine(_server.Root, "tests", "Ocr", "hej.png"), input);
             var read = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -169,8 +142,8 @@ namespace Tests.Gui
                     WindowScale = 1
                 });
 
-                Assert.Equal("Hej verden", (await read.Task.WaitAsync(Wait)).Trim());
-                await started.Task.WaitAsync(Wait);
+                Assert.Equal("Hej verden", (await read.Task.WaitAsync(RunningProgram.Wait)).Trim());
+                await started.Task.WaitAsync(RunningProgram.Wait);
             }
             finally
             {
@@ -179,83 +152,5 @@ namespace Tests.Gui
                 reader.Command(this, ReaderCommands.Stop);
             }
         }
-
-        // A toolbar button as ViewController made it; a click runs its action (ButtonPush) to its end.
-        static Task Click(ViewController main, BName id)
-        {
-            var button = (Button)typeof(ViewController).GetMethod("GetButtonById", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { id });
-            return AsyncVoid.Run(() => button.PerformClick(null)).WaitAsync(Wait);
-        }
-
-        static IReader Reader(ViewController main)
-        {
-            return (IReader)Field(Field(main, "_core"), "_reader");
-        }
-
-        static object Field(object owner, string name)
-        {
-            for (var type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null)
-                {
-                    return field.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-    }
-
-    /// <summary>Runs an async void method and hands back its end, or the exception it ends with (its callbacks run one after the other).</summary>
-    sealed class AsyncVoid : SynchronizationContext
-    {
-        readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-        readonly object _lock = new object();
-        Task _tail = Task.CompletedTask;
-        int _running;
-
-        public static Task Run(Action start)
-        {
-            var context = new AsyncVoid();
-            context.Post(_ => start(), null);
-            return context._done.Task;
-        }
-
-        public override void OperationStarted() => Interlocked.Increment(ref _running);
-
-        public override void OperationCompleted()
-        {
-            if (Interlocked.Decrement(ref _running) == 0)
-            {
-                Post(_ => _done.TrySetResult(true), null);
-            }
-        }
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            lock (_lock)
-            {
-                _tail = _tail.ContinueWith(_ =>
-                {
-                    SetSynchronizationContext(this);
-                    try
-                    {
-                        d(state);
-                    }
-                    catch (Exception e)
-                    {
-                        _done.TrySetException(e is TargetInvocationException t ? t.InnerException : e);
-                    }
-                    finally
-                    {
-                        SetSynchronizationContext(null);
-                    }
-                }, TaskScheduler.Default);
-            }
-        }
-
-        public override void Send(SendOrPostCallback d, object state) => d(state);
-
-        public override SynchronizationContext CreateCopy() => this;
     }
 }

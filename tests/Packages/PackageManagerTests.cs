@@ -85,7 +85,10 @@ namespace Tests.Packages
             var manager = new PackageManager(_server.Log, rm, new DownloadService());
             var danish = (await manager.GetPackages(PlatForm.MacOs)).Single(p => p.Locale == "da-DK");
             string target = Path.Combine(rm.GetPackageDownloadPath(), danish.FileName);
-            File.Delete(target);
+            if (File.Exists(target))
+            {
+                File.Delete(target);
+            }
             double progress = 0;
             try
             {

@@ -23,7 +23,11 @@ namespace Tests.ProfilesTests
             }
             foreach (var file in new[] { "settings.json", "settings.xml" })
             {
-                File.Delete(Path.Combine(rm.UserResourcePath(), "settings", file));
+                var path = Path.Combine(rm.UserResourcePath(), "settings", file);
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
             }
         }
     }

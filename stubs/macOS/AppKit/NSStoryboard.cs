@@ -7,13 +7,14 @@
 // - its children with key="window" (of a window controller), key="view" (of a view controller) and
 //   key="contentView" (of a window), and the views under <subviews>;
 // - its <connections>: <outlet property=".." destination="id"/> sets the property (an [Outlet] of the class, or a
-//   property such as delegate); <segue kind="relationship" relationship="window.shadowedContentViewController"
+//   property such as delegate); <action selector=".." target="id"/> of a control gives it that Target and Action,
+//   which its click sends; <segue kind="relationship" relationship="window.shadowedContentViewController"
 //   destination="id"/> gives a window controller its content view controller; <segue kind="embed" ../> under a
 //   view controller makes the destination its child (with PrepareForSegue).
 // An object is made through its handle constructor ((NativeHandle) or (IntPtr)), else (NSCoder), else (). Once all
 // are connected each hears AwakeFromNib, and then a window controller is given its content view controller. The
 // application scene of the main storyboard (<application> with its delegate outlet) gives NSApplication.Main its
-// delegate. Layout, attributes (titles, sizes), actions, bindings and images are not read.
+// delegate. Layout, attributes (titles, sizes), bindings and images are not read.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -198,6 +199,11 @@ namespace AppKit
                 if (connection.Name == "outlet")
                 {
                     SetOutlet(obj, connection.GetAttribute("property"), Build(Find(destination)));
+                }
+                else if (connection.Name == "action" && obj is NSControl control)
+                {
+                    control.Target = Build(Find(connection.GetAttribute("target")));
+                    control.Action = new Selector(connection.GetAttribute("selector"));
                 }
                 else if (connection.Name == "segue" && connection.GetAttribute("kind") == "relationship"
                     && connection.GetAttribute("relationship").EndsWith("ContentViewController", StringComparison.OrdinalIgnoreCase)
