@@ -1,6 +1,6 @@
 // Stand-in (macOS frameworks): AppKit's collection, table and outline views with their data sources and delegates.
 // No layout pass runs: a collection view makes an item when the code asks for one (MakeItem, from the class
-// registered for the identifier) and knows it by its index path afterwards; an outline view's rows are the top
+// registered for the identifier, its view loaded) and knows it by its index path afterwards; an outline view's rows are the top
 // level items of its data source; selecting a row tells the delegate.
 using System;
 using System.Collections.Generic;
@@ -199,6 +199,7 @@ namespace AppKit
                 throw new InvalidOperationException($"No class is registered for the item identifier '{identifier}'");
             }
             var item = (NSCollectionViewItem)Activator.CreateInstance(type);
+            _ = item.View;
             _items[indexPath] = item;
             return item;
         }
