@@ -69,10 +69,11 @@ namespace GuiMac {
             return Selected;
         }
 
-        // Terms lists are listed by name
+        // Terms lists are listed under their heading (TermsDataSource makes a section of each run of one heading), by name
         public int CompareTo (BaseTermsModel other)
         {
-            return string.Compare (Name, other?.Name, StringComparison.CurrentCultureIgnoreCase);
+            var byHeading = string.Compare (Heading, other?.Heading, StringComparison.CurrentCultureIgnoreCase);
+            return byHeading != 0 ? byHeading : string.Compare (Name, other?.Name, StringComparison.CurrentCultureIgnoreCase);
         }
     }
 }

@@ -68,7 +68,12 @@ namespace WordPrediction
         {
             _log.LogDebug(GetType(), "ActivatedTermsList");
             _log.LogDebug(GetType(), "termsList, " + termsList.Id + " - " + termsList.Active);
-            if (termsList.Active)
+            if (!termsList.IsSystemTerm)
+            {
+                // An own list (the Mac terms window toggles both kinds here) is one of the user term lists.
+                ActivatedMyTermsList(sender, new ActivatedMyTermsList(termsList.Id, termsList.Active));
+            }
+            else if (termsList.Active)
             {
                 _activeTermsList.Add(int.Parse(termsList.Id));
             }
@@ -102,9 +107,14 @@ namespace WordPrediction
             // Clearing and refilling keeps the list instance that _suggestionSettings may already
             // reference.
             _activeTermsList.Clear();
-            foreach (var item in termsConfig.GetActiveTerms().Keys)
+            _activeMyTermsList.Clear();
+            // The profile keeps its own lists (false) beside the topic lists (true).
+            foreach (var item in termsConfig.GetActiveTerms())
             {
-                _activeTermsList.Add(int.Parse(item));
+                if (item.Value)
+                    _activeTermsList.Add(int.Parse(item.Key));
+                else
+                    _activeMyTermsList.Add(item.Key);
             }
         }
 
