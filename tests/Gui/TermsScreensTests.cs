@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using AppKit;
+using Foundation;
+using GuiMac;
+using GuiMac.SettingsDialog.Terms;
+using Online.Services;
+using Profiles;
+using Shared;
+using Shared.ViewModels;
+using Tests.Support;
+using Xunit;
+using static Tests.Gui.RunningProgram;
+
+namespace Tests.Gui
+{
+    /// <summary>
+    /// The terms list window (Terms.storyboard) and the MyTerm window it opens for own terms lists, with the items
+    /// their collection views make (nibs), worked through their handlers against the own terms service.
+    /// </summary>
+    [Collection("Online server")]
+    public class TermsScreensTests
+    {
+        readonly OnlineServer _server;
+
+        public TermsScreensTests(OnlineServer server)
+        {
+            _server = server;
+        }
+
+        // The list's add item opens MyTerm for a new list, whose save creates it on the own terms service; the new
+        // list's edit button opens MyTerm on it, where a word is added and saved; the terms list shows the list, and a
+        // click on it chooses it for the profile and the suggestions; its delete button deletes it.
+        [Fact]
+        public async Task TermsListWindow_OwnListMadeFilledAndChosen_ReachesTheServiceProfileAndSuggestions()
+        {
+            var main = await MainWindow(_server);
+            // The settings window's suggestions page shows this window (SettingsSuggestionsViewController.TermsButton_Activated:
+            // TermsListWindow.ShowWindow), the one ViewController built; closing it brings that page back
+            // (ReopenSettingsOnSuggestionsPage), whose scenes are mended apart. So the test works in the window's content
+            // as the program built it, without ordering the window front; the MyTerm windows close themselves on save.
+            var window = (TermsListWindowController)Field(main, "_termsListWindowController");
+            var terms = (TermsListViewController)window.ContentViewController;
+            var name = "Egne ord " + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+            await AsyncVoid.Run(() => OwnListItem(terms, t => t.IsAddButton).MouseDown(null)).WaitAsync(Wait);
+            var myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
+            var nameField = (NSTextField)Outlet(myTerm, "TermsNameTextField");
+            nameField.StringValue = name;
+            nameField.DidChange(null);
+            await Click((NSButton)Outlet(myTerm, "SaveButton"));
+            Assert.Null(Shown<MyTermViewController>());
+
+            await Click((NSButton)Outlet(OwnListItem(terms, t => t.Name == name), "EditButton"));
+            myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
+            ((NSTextView)Outlet(myTerm, "TermsContentTextView")).Value = "skovsnegl";
+            ((NSButton)Outlet(myTerm, "AddButton")).PerformClick(null);
+            await Click((NSButton)Outlet(myTerm, "SaveButton"));
+            Assert.Null(Shown<MyTermViewController>());
+
+            var list = ((ITermsLists)Field(terms, "_termsLists")).GetTerms().OfType<MyTermsListViewModel>().Single(t => t.Title == name);
+            var resourceManager = ((AppDelegate)NSApplication.SharedApplication.Delegate).ResourceManager;
+            var (error, read) = await new MyTermsService(_server.Log, resourceManager).ReadAsync(list.Id);
+            Assert.Equal(ErrorTypes.None, error);
+            Assert.Equal(new[] { "skovsnegl" }, read.words.Select(w => w.word));
+            Assert.NotNull(OwnListItem(terms, t => t.Id == list.Id));
+
+            // A click on the list chooses it: the profile keeps it and the suggestions are asked with it; a second click undoes that.
+            var profile = (ProfileController)Field(Field(main, "_core"), "_profileHandler");
+            var prediction = Field(Field(main, "_core"), "_wordPrediction");
+            await AsyncVoid.Run(() => OwnListItem(terms, t => t.Id == list.Id).MouseDown(null)).WaitAsync(Wait);
+            Assert.False(profile.ActiveTerms[list.Id]);
+            Assert.Contains(list.Id, (List<string>)Field(prediction, "_activeMyTermsList"));
+            await AsyncVoid.Run(() => OwnListItem(terms, t => t.Id == list.Id).MouseDown(null)).WaitAsync(Wait);
+            Assert.False(profile.ActiveTerms.ContainsKey(list.Id));
+            Assert.DoesNotContain(list.Id, (List<string>)Field(prediction, "_activeMyTermsList"));
+
+            // Its delete button, answered OK, deletes it on the service.
+            await Click((NSButton)Outlet(OwnListItem(terms, t => t.Id == list.Id), "DeleteButton"));
+            Assert.Null(OwnListItem(terms, t => t.Id == list.Id));
+            Assert.NotEqual(ErrorTypes.None, (await new MyTermsService(_server.Log, resourceManager).ReadAsync(list.Id)).errorType);
+        }
+
+        // The own terms item of the terms list's collection view, as AppKit asks its data source for the items it lays out.
+        static MyTermsItemController OwnListItem(TermsListViewController terms, Func<MyTermsModel, bool> which)
+        {
+            var view = (NSCollectionView)Outlet(terms, "TermsCollectionView");
+            var items = Enumerable.Range(0, (int)view.DataSource.GetNumberOfSections(view))
+                .SelectMany(s => Enumerable.Range(0, (int)view.DataSource.GetNumberofItems(view, s)).Select(i => NSIndexPath.FromItemSection(i, s)))
+                .Select(path => view.DataSource.GetItem(view, path));
+            return items.OfType<MyTermsItemController>().FirstOrDefault(item => which(item.MyTerms));
+        }
+
+        static object Outlet(object owner, string name)
+        {
+            return owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+    }
+}
