@@ -23,6 +23,11 @@ namespace AppKit
 
     public class NSAlert : NSObject
     {
+        readonly List<NSButton> _buttons = new List<NSButton>();
+
+        /// <summary>Raised as an alert runs (nobody answers it here; this is where its texts can be seen).</summary>
+        public static event EventHandler Running;
+
         public string MessageText { get; set; } = string.Empty;
 
         public string InformativeText { get; set; } = string.Empty;
@@ -39,10 +44,18 @@ namespace AppKit
 
         public NSPanel Window { get; } = new NSPanel();
 
-        public NSButton AddButton(string title) => new NSButton { Title = title };
+        public NSButton[] Buttons => _buttons.ToArray();
+
+        public NSButton AddButton(string title)
+        {
+            var button = new NSButton { Title = title };
+            _buttons.Add(button);
+            return button;
+        }
 
         public nint RunModal()
         {
+            Running?.Invoke(this, EventArgs.Empty);
             Console.Error.WriteLine($"macOS stand-in: alert \"{MessageText}\" \"{InformativeText}\" answered with its first button");
             return (nint)NSAlertButtonReturn.First;
         }
