@@ -105,7 +105,7 @@ namespace Tests.Gui
         }
     }
 
-    /// <summary>Runs an async void method and hands back its end, or the exception it ends with (its callbacks run one after the other).</summary>
+    /// <summary>Runs a call that may start async void methods and hands back its end, or the exception it ends with (its callbacks run one after the other).</summary>
     sealed class AsyncVoid : SynchronizationContext
     {
         readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -116,7 +116,15 @@ namespace Tests.Gui
         public static Task Run(Action start)
         {
             var context = new AsyncVoid();
-            context.Post(_ => start(), null);
+            context.Post(_ =>
+            {
+                start();
+                // No async void method left running: the call has ended.
+                if (Volatile.Read(ref context._running) == 0)
+                {
+                    context._done.TrySetResult(true);
+                }
+            }, null);
             return context._done.Task;
         }
 
