@@ -199,6 +199,7 @@ namespace AppKit
                 throw new InvalidOperationException($"No class is registered for the item identifier '{identifier}'");
             }
             var item = (NSCollectionViewItem)Activator.CreateInstance(type);
+            _ = item.View; // an item comes with its view (and the outlets of its nib) loaded
             _items[indexPath] = item;
             return item;
         }

@@ -81,6 +81,9 @@ namespace AppKit
             _window = window;
         }
 
+        // The view controller whose view this is
+        internal NSViewController ViewController { get; set; }
+
         public bool Hidden { get; set; }
 
         public NFloat AlphaValue { get; set; } = 1;
@@ -138,6 +141,12 @@ namespace AppKit
             aView.RemoveFromSuperview();
             _subviews.Add(aView);
             aView.Superview = this;
+            // a view controller's view that goes into a window on screen appears
+            if (aView.ViewController != null && Window != null && (Window.IsVisible || Window.Appearing))
+            {
+                aView.ViewController.ViewWillAppear();
+                aView.ViewController.ViewDidAppear();
+            }
         }
 
         public void RemoveFromSuperview()

@@ -1,8 +1,10 @@
 // Stand-in (macOS frameworks): AppKit.NSViewController. Its view is loaded on first use (LoadView, then ViewDidLoad):
-// the one a storyboard gives it, or else a plain view (the stand-in has no nib files). It hears ViewWillAppear and
-// the like from its window (see NSWindow); a sheet is shown at once and nothing is drawn.
+// the one a storyboard gives it, or the one of the nib it was made with (<name>.xib, with the controller as File's
+// Owner), or else a plain view. It hears ViewWillAppear and the like from its window (see NSWindow), and when its
+// view is added to a window's views (see NSView); a sheet is shown at once and nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
@@ -15,6 +17,8 @@ namespace AppKit
         NSView _view;
         NSViewController _presenter;
         bool _viewLoaded;
+        readonly string _nibName;
+        readonly NSBundle _nibBundle;
 
         public NSViewController()
         {
@@ -22,6 +26,8 @@ namespace AppKit
 
         public NSViewController(string nibNameOrNull, NSBundle nibBundleOrNull)
         {
+            _nibName = nibNameOrNull;
+            _nibBundle = nibBundleOrNull;
         }
 
         protected internal NSViewController(IntPtr handle) : base(handle)
@@ -51,6 +57,10 @@ namespace AppKit
                     {
                         LoadView();
                     }
+                    if (_view != null)
+                    {
+                        _view.ViewController = this;
+                    }
                     ViewDidLoad();
                 }
                 return _view;
@@ -59,6 +69,10 @@ namespace AppKit
             {
                 _viewLoaded = true;
                 _view = value;
+                if (value != null)
+                {
+                    value.ViewController = this;
+                }
             }
         }
 
@@ -74,7 +88,11 @@ namespace AppKit
 
         public virtual void LoadView()
         {
-            _view = new NSView();
+            if (_nibName != null && File.Exists(Path.Combine((_nibBundle ?? NSBundle.MainBundle).ResourcePath, _nibName + ".xib")))
+            {
+                new NSNib(_nibName, _nibBundle).InstantiateNibWithOwner(this, out _);
+            }
+            _view ??= new NSView();
         }
 
         public virtual void ViewDidLoad()

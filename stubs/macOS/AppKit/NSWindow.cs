@@ -273,6 +273,8 @@ namespace AppKit
 
         bool _appearing;
 
+        internal bool Appearing => _appearing;
+
         public void OrderFrontRegardless() => OrderFront(null);
 
         public void OrderBack(NSObject sender) => OrderFront(sender);
