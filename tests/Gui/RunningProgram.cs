@@ -116,7 +116,19 @@ namespace Tests.Gui
         public static Task Run(Action start)
         {
             var context = new AsyncVoid();
-            context.Post(_ => start(), null);
+            // the start counts as an operation, so that a click whose handlers start no async void method ends too
+            context.Post(_ =>
+            {
+                context.OperationStarted();
+                try
+                {
+                    start();
+                }
+                finally
+                {
+                    context.OperationCompleted();
+                }
+            }, null);
             return context._done.Task;
         }
 
