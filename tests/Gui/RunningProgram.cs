@@ -105,7 +105,7 @@ namespace Tests.Gui
         }
     }
 
-    /// <summary>Runs a call that may start async void methods and hands back its end, or the exception it ends with (its callbacks run one after the other).</summary>
+    /// <summary>Runs an async void method and hands back its end, or the exception it ends with (its callbacks run one after the other).</summary>
     sealed class AsyncVoid : SynchronizationContext
     {
         readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -116,13 +116,17 @@ namespace Tests.Gui
         public static Task Run(Action start)
         {
             var context = new AsyncVoid();
+            // the start counts as an operation, so that a click whose handlers start no async void method ends too
             context.Post(_ =>
             {
-                start();
-                // No async void method left running: the call has ended.
-                if (Volatile.Read(ref context._running) == 0)
+                context.OperationStarted();
+                try
                 {
-                    context._done.TrySetResult(true);
+                    start();
+                }
+                finally
+                {
+                    context.OperationCompleted();
                 }
             }, null);
             return context._done.Task;

@@ -1,7 +1,7 @@
 // Stand-in (macOS frameworks): AppKit.NSViewController. Its view is loaded on first use (LoadView, then ViewDidLoad):
-// the one a storyboard gives it, else the view of the nib (<name>.xib, see NSNib) named at its construction, whose
-// File's Owner it is, else a plain view. It hears ViewWillAppear and the like from its window (see NSWindow); a sheet
-// is shown at once and nothing is drawn.
+// the one a storyboard gives it, or the one of the nib it was made with (<name>.xib, with the controller as File's
+// Owner), or else a plain view. It hears ViewWillAppear and the like from its window (see NSWindow), and when its
+// view is added to a window's views (see NSView); a sheet is shown at once and nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +57,10 @@ namespace AppKit
                     {
                         LoadView();
                     }
+                    if (_view != null)
+                    {
+                        _view.ViewController = this;
+                    }
                     ViewDidLoad();
                 }
                 return _view;
@@ -65,6 +69,10 @@ namespace AppKit
             {
                 _viewLoaded = true;
                 _view = value;
+                if (value != null)
+                {
+                    value.ViewController = this;
+                }
             }
         }
 
