@@ -4,8 +4,8 @@
 // - an object element (windowController, viewController, window, view, customObject, button, menuItem, ...) with its
 //   id and its class: customClass, a name registered with [Register], else the AppKit class the element names;
 //   a storyboard controller is found by its storyboardIdentifier;
-// - its children with key="window" (of a window controller), key="view" (of a view controller) and
-//   key="contentView" (of a window), and the views under <subviews>;
+// - its children with key="window" (of a window controller), key="view" (of a view controller),
+//   key="contentView" (of a window) and key="cell" (of a control), and the views under <subviews>;
 // - its <connections>: <outlet property=".." destination="id"/> sets the property (an [Outlet] of the class, or a
 //   property such as delegate); <action selector=".." target="id"/> of a control gives it that Target and Action,
 //   which its click sends; <segue kind="relationship" relationship="window.shadowedContentViewController"
@@ -182,6 +182,9 @@ namespace AppKit
                         break;
                     case "contentView" when obj is NSWindow window:
                         window.ContentView = (NSView)Build(child);
+                        break;
+                    case "cell" when obj is NSControl cellControl:
+                        cellControl.Cell = (NSCell)Build(child);
                         break;
                 }
                 if (child.Name == "subviews" && obj is NSView view)
