@@ -1,5 +1,8 @@
 // Stand-in (macOS frameworks): AVFoundation's audio recorder and capture permission. The stand-in has a microphone
-// that hears nothing: access is authorized and a recording is a WAV file of silence.
+// that hears nothing, or what the WAV file named by the environment variable MICROPHONE_WAV holds: access is authorized
+// and a recording is that file or a WAV file of silence.
+using System;
+using System.IO;
 using Foundation;
 
 namespace AVFoundation
@@ -61,6 +64,12 @@ namespace AVFoundation
             if (_recording)
             {
                 _recording = false;
+                var heard = Environment.GetEnvironmentVariable("MICROPHONE_WAV");
+                if (File.Exists(heard))
+                {
+                    File.Copy(heard, _url.Path, true);
+                    return;
+                }
                 Silence.WriteWav(_url.Path, (int)(_settings.SampleRate ?? 44100), _settings.NumberChannels ?? 1, _settings.EncoderBitDepthHint ?? 16);
             }
         }
