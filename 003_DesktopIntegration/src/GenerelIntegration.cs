@@ -1,3 +1,4 @@
+using System;
 using Shared;
 
 namespace DesktopIntegration
@@ -112,9 +113,11 @@ namespace DesktopIntegration
 
 		/// <summary>
 		/// Only text that ends at the caret can be replaced: it is deleted with backspaces and the new text typed.
+		/// An end past the text's end replaces up to the end.
 		/// </summary>
 		public bool Replace(int start, int end, string text)
 		{
+			end = Math.Min(end, _text.Length);
 			if (start < 0 || start > end || end != _text.Length)
 				return false;
 

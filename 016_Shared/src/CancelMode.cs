@@ -12,7 +12,7 @@ namespace Shared
         Overide,
         Ordinary,
         TryCancel,
-        AskCancel,
-        DontCancel
+        AskCancel = Keep,
+        DontCancel = Dispose
     }
 }

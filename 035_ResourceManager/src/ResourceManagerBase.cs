@@ -579,7 +579,7 @@ namespace ResourceManager
         public int? GetDictionaryIdForLanguage(string nativeLanguage, string languageCode)
         {
             var dictionary = GetInstalledDictionaries().FirstOrDefault(d =>
-                SameLanguage(d.LanguageSource, languageCode) && SameLanguage(d.LanguageTarget, nativeLanguage));
+                SameLanguage(d.LanguageSource, languageCode ?? nativeLanguage) && SameLanguage(d.LanguageTarget, nativeLanguage));
             return dictionary?.Id;
         }
 

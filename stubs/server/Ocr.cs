@@ -1,5 +1,7 @@
 // Stand-in for the OCR service: Debian's tesseract reads the uploaded image (PDF pages are first rendered by
 // poppler-utils' pdftoppm) in the language asked for, and writes PDF, text, RTF, DOCX or the word boxes as JSON.
+// The upload is answered at once with a waiting task; the work runs in the background, and the progress requests tell
+// how many pages tesseract has begun and the end.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -8,6 +10,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security;
 using System.Text;
+using System.Threading.Tasks;
 using BraraTro.Exceptions.ExceptionClasses;
 using BraraTro.Exceptions.ExceptionFamilies;
 using Microsoft.AspNetCore.Builder;
@@ -58,6 +61,13 @@ namespace StubServer
                 _ => throw new DataInvalidException("Unsupported output type " + outMime)
             };
             Guid id = Guid.NewGuid();
+            Tasks[id] = (new { Id = id, State = "InQueue", Progress = 0, OutputFile = (string)null, OutputMimeType = outMime }, null, outMime);
+            _ = Task.Run(() => Work(id, extension, output, language, outMime, pdfExportFormat, content));
+            return Tasks[id].Response;
+        }
+
+        static void Work(Guid id, string extension, string output, string language, string outMime, string pdfExportFormat, byte[] content)
+        {
             string folder = Directory.CreateDirectory(Path.Combine(Files.Temp, "ocr", id.ToString("N"))).FullName;
             string file = null;
             try
@@ -76,7 +86,7 @@ namespace StubServer
                     args.AddRange(new[] { "-c", "textonly_pdf=1" });
                 }
                 args.Add(output);
-                Tools.Run("tesseract", args.ToArray());
+                Tesseract(id, outMime, extension == ".pdf" ? File.ReadAllLines(input).Length : 1, args);
                 file = Path.Combine(folder, "out." + output);
                 string text = output == "txt" ? File.ReadAllText(file) : null;
                 if (outMime == "application/rtf")
@@ -92,13 +102,36 @@ namespace StubServer
                     file = Write(folder, "out.json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { words = Words(File.ReadAllLines(file)) })));
                 }
             }
-            catch (BadResponseFromThirdPartyException)
+            catch (Exception)
             {
                 file = null;
             }
             var response = new { Id = id, State = file == null ? "Error" : "Finished", Progress = file == null ? 0 : 100, OutputFile = file == null ? null : Path.GetFileName(file), OutputMimeType = outMime };
             Tasks[id] = (response, file, outMime);
-            return response;
+        }
+
+        /// <summary>Runs tesseract, which names each page on standard error as it begins it: the task's progress.</summary>
+        static void Tesseract(Guid id, string outMime, int pages, List<string> args)
+        {
+            var info = new System.Diagnostics.ProcessStartInfo("tesseract") { RedirectStandardError = true, UseShellExecute = false };
+            info.Environment["OMP_THREAD_LIMIT"] = "1";
+            args.ForEach(info.ArgumentList.Add);
+            using System.Diagnostics.Process p = System.Diagnostics.Process.Start(info);
+            var error = new StringBuilder();
+            int begun = 0;
+            for (string line; (line = p.StandardError.ReadLine()) != null;)
+            {
+                error.AppendLine(line);
+                if (line.StartsWith("Page "))
+                {
+                    Tasks[id] = (new { Id = id, State = "InProgress", Progress = 100 * begun++ / pages, OutputFile = (string)null, OutputMimeType = outMime }, null, outMime);
+                }
+            }
+            p.WaitForExit();
+            if (p.ExitCode != 0)
+            {
+                throw new BadResponseFromThirdPartyException("tesseract failed: " + error, null);
+            }
         }
 
         static string TesseractLanguage(string language)

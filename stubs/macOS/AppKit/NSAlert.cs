@@ -1,5 +1,6 @@
 // Stand-in (macOS frameworks): AppKit.NSAlert and NSPasteboard. Nobody can answer an alert: running it returns at once
-// with its first button (the default one, as pressing Return would); its texts go to standard error. The pasteboard holds what this process puts on it
+// with its first button (the default one, as pressing Return would), or with the one a test set in Answer; its texts go
+// to standard error. The pasteboard holds what this process puts on it
 // (no other program copies anything).
 using System;
 using System.Collections.Generic;
@@ -41,10 +42,13 @@ namespace AppKit
 
         public NSButton AddButton(string title) => new NSButton { Title = title };
 
+        /// <summary>The button the alerts run from now on are answered with.</summary>
+        public static NSAlertButtonReturn Answer { get; set; } = NSAlertButtonReturn.First;
+
         public nint RunModal()
         {
-            Console.Error.WriteLine($"macOS stand-in: alert \"{MessageText}\" \"{InformativeText}\" answered with its first button");
-            return (nint)NSAlertButtonReturn.First;
+            Console.Error.WriteLine($"macOS stand-in: alert \"{MessageText}\" \"{InformativeText}\" answered with its {Answer} button");
+            return (nint)Answer;
         }
 
         public nint RunSheetModal(NSWindow window) => RunModal();

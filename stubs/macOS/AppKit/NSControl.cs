@@ -570,8 +570,10 @@ namespace AppKit
             _menu.AddItem(new NSMenuItem(title));
         }
 
+        // As AppKit: an item with the same title is removed first.
         public void InsertItem(string title, nint index)
         {
+            _menu.RemoveItem(ItemWithTitle(title));
             _menu.InsertItem(new NSMenuItem(title), index);
         }
 

@@ -29,6 +29,11 @@ namespace AppKit
             _items.Clear();
         }
 
+        public void RemoveItem(NSMenuItem item)
+        {
+            _items.Remove(item);
+        }
+
         public void PerformActionForItemAtIndex(nint index)
         {
             _items[(int)index].RaiseActivated();
