@@ -73,7 +73,7 @@ namespace Tests.Gui
                 main.SendStartOCR(main, settings);
                 await running.Task.WaitAsync(Wait);
                 // Its handlers are synchronous: the click has run them when it returns.
-                ((NSControl)typeof(ProgressViewController).GetProperty("CancelButton", Hidden).GetValue(progress)).PerformClick(null);
+                Outlet<NSControl>(progress, "CancelButton").PerformClick(null);
                 var result = await finished.Task.WaitAsync(Wait);
 
                 if (answer == NSAlertButtonReturn.First)
@@ -156,8 +156,8 @@ namespace Tests.Gui
             try
             {
                 var dictionary = (DictionaryViewController)window.ContentViewController;
-                var list = (NSPopUpButton)typeof(DictionaryViewController).GetProperty("DictionariesPopupButton", Hidden).GetValue(dictionary);
-                var search = (NSTextField)typeof(DictionaryViewController).GetProperty("SearchTextField", Hidden).GetValue(dictionary);
+                var list = Outlet<NSPopUpButton>(dictionary, "DictionariesPopupButton");
+                var search = Outlet<NSTextField>(dictionary, "SearchTextField");
 
                 Assert.Equal(new[] { "Dansk ordbog", "English dictionary" }, list.Items().Select(i => i.Title));
                 Assert.Equal("Dansk ordbog", list.TitleOfSelectedItem);

@@ -30,17 +30,6 @@ namespace Tests.Gui
 
         Task<ViewController> MainWindow() => RunningProgram.MainWindow(_server);
 
-        static T Outlet<T>(NSViewController controller, string name)
-        {
-            return (T)controller.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(controller);
-        }
-
-        // What DesktopController raises when a program with this text gets the focus
-        static void Focus(ViewController main, IText text)
-        {
-            ((EventHandler<IText>)Field(Field(main, "_desktopI"), "ContextChanged"))(main, text);
-        }
-
         static async Task<NSWindow> Until(Func<NSWindow> shown)
         {
             var end = DateTime.UtcNow + RunningProgram.Wait;

@@ -76,18 +76,16 @@ namespace Tests.Gui
             var started = 0;
             EventHandler count = (s, e) => started++;
             reader.Started += count;
-            // What DesktopController raises when a program with this text gets the focus
-            var focus = (EventHandler<IText>)Field(Field(main, "_desktopI"), "ContextChanged");
             try
             {
-                focus(main, new SimpleText("da-DK", " "));
+                Focus(main, new SimpleText("da-DK", " "));
                 await Click(main, BName.ReadSpeedSetting);
 
                 Assert.Equal(0, started);
                 Assert.NotNull(Shown<InfoPopupViewController>());
                 Shown<InfoPopupViewController>().OrderOut(null);
 
-                focus(main, new SimpleText("da-DK", "Hej verden."));
+                Focus(main, new SimpleText("da-DK", "Hej verden."));
                 await Click(main, BName.ReadSpeedSetting);
 
                 Assert.True(started > 0);

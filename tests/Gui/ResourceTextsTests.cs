@@ -31,7 +31,7 @@ namespace Tests.Gui
         {
             var main = await MainWindow(_server);
             var progress = (ProgressViewController)Field(main, "_progressViewController");
-            var cancel = (NSButton)typeof(ProgressViewController).GetProperty("CancelButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(progress);
+            var cancel = Outlet<NSButton>(progress, "CancelButton");
             var input = Path.GetTempFileName() + ".PNG";
             File.Copy(Path.Combine(_server.Root, "tests", "Ocr", "hej.png"), input);
             var alerts = new List<NSAlert>();

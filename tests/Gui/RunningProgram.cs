@@ -86,6 +86,18 @@ namespace Tests.Gui
             return AsyncVoid.Run(() => control.PerformClick(null)).WaitAsync(Wait);
         }
 
+        // An outlet (or other property) of a controller, as its code reads it
+        public static T Outlet<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        // What DesktopController raises when a program with this text gets the focus
+        public static void Focus(ViewController main, IText text)
+        {
+            ((EventHandler<IText>)Field(Field(main, "_desktopI"), "ContextChanged"))(main, text);
+        }
+
         public static IReader Reader(ViewController main)
         {
             return (IReader)Field(Field(main, "_core"), "_reader");

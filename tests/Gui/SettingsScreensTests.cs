@@ -32,11 +32,6 @@ namespace Tests.Gui
             _server = server;
         }
 
-        static T Outlet<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         // Runs the test with the settings window opened from the toolbar, and closes it (and what it opened) afterwards.
         async Task WithSettings(Func<ViewController, ProfileSettingsViewController, Task> test)
         {

@@ -48,17 +48,17 @@ namespace Tests.Gui
 
             await AsyncVoid.Run(() => OwnListItem(terms, t => t.IsAddButton).MouseDown(null)).WaitAsync(Wait);
             var myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
-            var nameField = (NSTextField)Outlet(myTerm, "TermsNameTextField");
+            var nameField = Outlet<NSTextField>(myTerm, "TermsNameTextField");
             nameField.StringValue = name;
             nameField.DidChange(null);
-            await Click((NSButton)Outlet(myTerm, "SaveButton"));
+            await Click(Outlet<NSButton>(myTerm, "SaveButton"));
             Assert.Null(Shown<MyTermViewController>());
 
-            await Click((NSButton)Outlet(OwnListItem(terms, t => t.Name == name), "EditButton"));
+            await Click(Outlet<NSButton>(OwnListItem(terms, t => t.Name == name), "EditButton"));
             myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
-            ((NSTextView)Outlet(myTerm, "TermsContentTextView")).Value = "skovsnegl";
-            ((NSButton)Outlet(myTerm, "AddButton")).PerformClick(null);
-            await Click((NSButton)Outlet(myTerm, "SaveButton"));
+            Outlet<NSTextView>(myTerm, "TermsContentTextView").Value = "skovsnegl";
+            Outlet<NSButton>(myTerm, "AddButton").PerformClick(null);
+            await Click(Outlet<NSButton>(myTerm, "SaveButton"));
             Assert.Null(Shown<MyTermViewController>());
 
             var list = ((ITermsLists)Field(terms, "_termsLists")).GetTerms().OfType<MyTermsListViewModel>().Single(t => t.Title == name);
@@ -79,7 +79,7 @@ namespace Tests.Gui
             Assert.DoesNotContain(list.Id, (List<string>)Field(prediction, "_activeMyTermsList"));
 
             // Its delete button, answered OK, deletes it on the service.
-            await Click((NSButton)Outlet(OwnListItem(terms, t => t.Id == list.Id), "DeleteButton"));
+            await Click(Outlet<NSButton>(OwnListItem(terms, t => t.Id == list.Id), "DeleteButton"));
             Assert.Null(OwnListItem(terms, t => t.Id == list.Id));
             Assert.NotEqual(ErrorTypes.None, (await new MyTermsService(_server.Log, resourceManager).ReadAsync(list.Id)).errorType);
         }
@@ -87,16 +87,11 @@ namespace Tests.Gui
         // The own terms item of the terms list's collection view, as AppKit asks its data source for the items it lays out.
         static MyTermsItemController OwnListItem(TermsListViewController terms, Func<MyTermsModel, bool> which)
         {
-            var view = (NSCollectionView)Outlet(terms, "TermsCollectionView");
+            var view = Outlet<NSCollectionView>(terms, "TermsCollectionView");
             var items = Enumerable.Range(0, (int)view.DataSource.GetNumberOfSections(view))
                 .SelectMany(s => Enumerable.Range(0, (int)view.DataSource.GetNumberofItems(view, s)).Select(i => NSIndexPath.FromItemSection(i, s)))
                 .Select(path => view.DataSource.GetItem(view, path));
             return items.OfType<MyTermsItemController>().FirstOrDefault(item => which(item.MyTerms));
-        }
-
-        static object Outlet(object owner, string name)
-        {
-            return owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
     }
 }
