@@ -35,7 +35,6 @@ namespace Shared
         Education,
         HISTORY,
         HOME,
-        Inactive,
         Lettering,
         Minimize,
         Minimized,
@@ -71,6 +70,7 @@ namespace Shared
         Ocr = OCR,
         ScreenReader = ImageReader,
         CheckGrammar = Grammar,
-        Terminate = TerminateProgram
+        Terminate = TerminateProgram,
+        Inactive = NONE_BUTTON
     }
 }

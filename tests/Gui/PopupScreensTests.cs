@@ -30,9 +30,9 @@ namespace Tests.Gui
 
         Task<ViewController> MainWindow() => RunningProgram.MainWindow(_server);
 
-        static async Task<NSWindow> Until(Func<NSWindow> shown)
+        static async Task<NSWindow> Until(Func<NSWindow> shown, TimeSpan? wait = null)
         {
-            var end = DateTime.UtcNow + RunningProgram.Wait;
+            var end = DateTime.UtcNow + (wait ?? RunningProgram.Wait);
             while (shown() == null && DateTime.UtcNow < end)
             {
                 await Task.Delay(50);
@@ -142,15 +142,18 @@ namespace Tests.Gui
             }
         }
 
-        // The button follows whether the text in focus takes speech to text: a text with a caret does.
+        // The button follows whether the text in focus takes speech to text: a text with a caret does. Inactive, a
+        // click on it does nothing.
         [Fact]
-        public async Task SpeechToTextButton_IsActiveForATextWithACaret()
+        public async Task SpeechToTextButton_IsActiveForATextWithACaret_InactiveItsClickDoesNothing()
         {
             var main = await MainWindow();
             var button = Button(main, BName.SpeechToText);
 
             Focus(main, new SimpleText("da-DK", "Hej verden."));
             Assert.False((bool)Field(button, "_active"));
+            await Click(button);
+            Assert.Null(await Until(Shown<SpeechToTextViewController>, TimeSpan.FromSeconds(3)));
 
             Focus(main, new Field("Hej verden.", 3));
             Assert.True((bool)Field(button, "_active"));
