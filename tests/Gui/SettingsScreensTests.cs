@@ -195,37 +195,51 @@ namespace Tests.Gui
             });
         }
 
-        // A rule group switched on its check box (an item of the RuleItem nib) reaches word prediction's substitution rules.
+        // A click on a group's arrow (an item of the RuleItem nib) opens it: a main group lists its subgroups, a
+        // subgroup its rules. A rule's check box, clicked, turns it, and the rule reaches word prediction's substitution
+        // rules; clicked again, it is as it was.
         [Fact]
-        public async Task SpellingAidPage_ASwitchedRuleGroupReachesTheSubstitutionRules()
+        public async Task SpellingAidPage_AnOpenedGroupsRuleSwitchedReachesTheSubstitutionRules()
         {
             await WithSettings(async (main, settings) =>
             {
                 var page = await Page<SettingsSpellingAidViewController>(settings, "SpellingAidButton", "_settingsSpellingAidViewController");
-                var groups = Outlet<NSCollectionView>(page, "MainGroupCollection");
-                var source = (RulesCollectionViewDataSource)groups.DataSource;
-                var index = source.Data.FindIndex(r => r.Enabled == r.DefaultEnabled);
-                Assert.True(index >= 0);
-                var group = source.Data[index];
-                var item = (RuleItemController)source.GetItem(groups, NSIndexPath.FromItemSection(index, 0));
-                Assert.Equal(group.RuleName, item.RuleCheck.Title);
-                var wordPrediction = Field(Field(main, "_core"), "_wordPrediction");
-                Func<SubstitutionRuleUser> rule = () => ((SuggestionSettings)Field(wordPrediction, "_suggestionSettings")).SubstitutionRules.SingleOrDefault(r => r.GroupIdx == group.Id);
+                Func<string, int, RuleItemController> item = (collection, index) =>
+                {
+                    var view = Outlet<NSCollectionView>(page, collection);
+                    return (RuleItemController)view.DataSource.GetItem(view, NSIndexPath.FromItemSection(index, 0));
+                };
+                var group = item("MainGroupCollection", 0);
+                Assert.Empty(page.SubGroupsDatasource.Data);
 
-                item.RuleCheck.State = group.Enabled ? NSCellStateValue.Off : NSCellStateValue.On;
-                await Click(item.RuleCheck);
+                await Click(group.RuleButton);
+                Assert.True(page.MainGroupsDatasource.Data[0].Open);
+                Assert.NotEmpty(page.SubGroupsDatasource.Data);
+                await Click(item("SubgroupCollection", 0).RuleButton);
+                var rule = item("RuleCollection", 0);
+                Assert.Equal(RuleType.Rule, rule.Rule.RuleType);
+                Assert.Equal(rule.Rule.RuleName, rule.RuleCheck.Title);
+                var enabled = rule.Rule.Enabled;
+                var wordPrediction = Field(Field(main, "_core"), "_wordPrediction");
+                Func<SubstitutionRuleUser> substitution = () => ((SuggestionSettings)Field(wordPrediction, "_suggestionSettings")).SubstitutionRules
+                    .SingleOrDefault(r => r.GroupIdx == rule.Rule.MainGroupId && r.SubGroupIdx == rule.Rule.SubgroupId && r.RuleIdx == rule.Rule.Id);
+
+                await Click(rule.RuleCheck);
                 try
                 {
-                    Assert.Equal(!group.DefaultEnabled, rule()?.Enabled);
-                    Assert.Contains(((ProfileController)Field(main, "_profileHandler")).CurrentProfile.AlternativeRulesUser, r => r.Group == group.Id.ToString());
+                    Assert.Equal(!enabled, rule.Rule.Enabled);
+                    Assert.Equal(!enabled, substitution()?.Enabled);
                 }
                 finally
                 {
-                    item = (RuleItemController)source.GetItem(groups, NSIndexPath.FromItemSection(index, 0));
-                    item.RuleCheck.State = group.DefaultEnabled ? NSCellStateValue.On : NSCellStateValue.Off;
-                    await Click(item.RuleCheck);
+                    rule = item("RuleCollection", 0);
+                    await Click(rule.RuleCheck);
                 }
-                Assert.Null(rule());
+                Assert.Null(substitution());
+
+                await Click(item("MainGroupCollection", 0).RuleButton);
+                Assert.False(page.MainGroupsDatasource.Data[0].Open);
+                Assert.Empty(page.SubGroupsDatasource.Data);
             });
         }
 

@@ -5,7 +5,8 @@
 //   id and its class: customClass, a name registered with [Register], else the AppKit class the element names;
 //   a storyboard controller is found by its storyboardIdentifier;
 // - its children with key="window" (of a window controller), key="view" (of a view controller),
-//   key="contentView" (of a window) and key="cell" (of a control), and the views under <subviews>;
+//   key="contentView" (of a window) and key="cell" (of a control: the cell's title is the control's text, and a
+//   button cell of type="check" makes a check box, whose click turns its state), and the views under <subviews>;
 // - its <connections>: <outlet property=".." destination="id"/> sets the property (an [Outlet] of the class, or a
 //   property such as delegate); <action selector=".." target="id"/> of a control gives it that Target and Action,
 //   which its click sends; <segue kind="relationship" relationship="window.shadowedContentViewController"
@@ -14,7 +15,7 @@
 // An object is made through its handle constructor ((NativeHandle) or (IntPtr)), else (NSCoder), else (). Once all
 // are connected each hears AwakeFromNib, and then a window controller is given its content view controller. The
 // application scene of the main storyboard (<application> with its delegate outlet) gives NSApplication.Main its
-// delegate. Layout, attributes (titles, sizes), bindings and images are not read.
+// delegate. Layout, other attributes (sizes, fonts), bindings and images are not read.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -185,6 +186,7 @@ namespace AppKit
                         break;
                     case "cell" when obj is NSControl cellControl:
                         cellControl.Cell = (NSCell)Build(child);
+                        ReadCell(cellControl, child);
                         break;
                 }
                 if (child.Name == "subviews" && obj is NSView view)
@@ -226,6 +228,27 @@ namespace AppKit
                 }
             }
             return obj;
+        }
+
+        // A cell's title is its control's text; a button cell of type check makes its button a check box.
+        static void ReadCell(NSControl control, XmlElement cell)
+        {
+            var button = control as NSButton;
+            if (cell.HasAttribute("title"))
+            {
+                if (button != null)
+                {
+                    button.Title = cell.GetAttribute("title");
+                }
+                else
+                {
+                    control.StringValue = cell.GetAttribute("title");
+                }
+            }
+            if (button != null && cell.GetAttribute("type") == "check")
+            {
+                button.SetButtonType(NSButtonType.Switch);
+            }
         }
 
         XmlElement Find(string id)

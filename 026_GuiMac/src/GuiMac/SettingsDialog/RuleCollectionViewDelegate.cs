@@ -4,7 +4,7 @@ using Foundation;
 namespace GuiMac.SettingsDialog
 {
 	/// <summary>
-	/// Opens the rule group that the user selects in one of the alternative rules lists.
+	/// Opens (or closes) the rule group that the user selects in one of the alternative rules lists.
 	/// </summary>
 	public class RuleCollectionViewDelegate : NSCollectionViewDelegateFlowLayout
 	{
@@ -24,7 +24,9 @@ namespace GuiMac.SettingsDialog
 
 			var index = (int)paths [0].Item;
 			if (index < dataSource.Data.Count) {
-				ParentViewController.RuleClicked (dataSource.Data [index]);
+				var rule = dataSource.Data [index];
+				rule.Open = !rule.Open;
+				ParentViewController.RuleClicked (rule);
 			}
 		}
 	}

@@ -57,6 +57,8 @@ namespace GuiMac.SettingsDialog
 		[Action ("RuleButtonClicked:")]
 		void RuleButtonClicked (NSObject sender)
 		{
+			// the arrow opens a group, and a second click closes it
+			Rule.Open = !Rule.Open;
 			(Parent as SettingsSpellingAidViewController)?.RuleClicked (Rule);
 		}
 
