@@ -6,8 +6,8 @@ namespace DesktopIntegration
 {
 	/// <summary>
 	/// What the keyboards of every platform share: the platform's keyboard hook hands each key to SendKeyEvents,
-	/// which raises HotKeyPressed for a hotkey of the configuration, else gives the key to the attached handlers in
-	/// their order and then to the desktop controller (Parent).
+	/// which raises HotKeyPressed for a hotkey of the configuration and gives any other key, or a hotkey without a
+	/// modifier, to the attached handlers in their order and then to the desktop controller (Parent).
 	/// </summary>
 	public abstract class KeyboardBase : IKeyboard
 	{
@@ -57,7 +57,7 @@ namespace DesktopIntegration
 		}
 
 		/// <summary>
-		/// Hands a key on; returns true when it was a hotkey, which the platform's hook then keeps from the focused program.
+		/// Hands a key on; returns true when it was a hotkey with a modifier, which the platform's hook then keeps from the focused program.
 		/// </summary>
 		public bool SendKeyEvents(KeyEvent keyEvent)
 		{
@@ -70,7 +70,10 @@ namespace DesktopIntegration
 					{
 						_log.LogDebug(GetType(), $"Hotkey {hotkey.HotKey}");
 						HotKeyPressed?.Invoke(this, hotkey);
-						return true;
+						// a hotkey on a plain key (a digit) is typed as well
+						if (modifiers != 0)
+							return true;
+						break;
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace Tests.Gui
 {
     /// <summary>
     /// The main window's OCR cancelled from its progress sheet, a word chosen in the prediction window for a program
-    /// without accessibility, and the dictionary window of the profile's language.
+    /// without accessibility, a digit typed there, and the dictionary window of the profile's language.
     /// </summary>
     [Collection("Online server")]
     public class OcrDictionaryPredictionTests
@@ -111,9 +111,7 @@ namespace Tests.Gui
             await Click(main, BName.WordPrediction);
             try
             {
-                var editor = Activator.CreateInstance(typeof(NSRunningApplication), Hidden, null, new object[] { "com.example.editor" }, null);
-                var activated = Activator.CreateInstance(typeof(NSWorkspaceApplicationEventArgs), Hidden, null, new object[] { null, editor }, null);
-                desktop.GetType().GetMethod("NewApplication", Hidden).Invoke(desktop, new[] { null, activated });
+                FocusEditor(desktop);
                 var keyboard = (KeyboardBase)Field(desktop, "keyboard");
                 foreach (var key in new[] { "h", "u" })
                 {
@@ -140,6 +138,42 @@ namespace Tests.Gui
                 typed.Deactivate();
                 focused.SetValue(desktop, before);
                 await Click(main, BName.WordPrediction);
+            }
+        }
+
+        // A program without accessibility gets the focus, as macOS tells when it is activated.
+        static void FocusEditor(object desktop)
+        {
+            var editor = Activator.CreateInstance(typeof(NSRunningApplication), Hidden, null, new object[] { "com.example.editor" }, null);
+            var activated = Activator.CreateInstance(typeof(NSWorkspaceApplicationEventArgs), Hidden, null, new object[] { null, editor }, null);
+            desktop.GetType().GetMethod("NewApplication", Hidden).Invoke(desktop, new[] { null, activated });
+        }
+
+        // A digit is a hot key of the installed settings (Button8 is a plain 7) that nothing acts on: typed, it still
+        // reaches the key handlers (the text of a program without accessibility) and the program in focus.
+        [Fact]
+        public async Task DigitKey_ReachesTheKeyHandlers()
+        {
+            var main = await RunningProgram.MainWindow(_server);
+            var desktop = Field(main, "_desktopI");
+            var typed = (GenerelIntegration)Field(desktop, "_generelIntegration");
+            var focused = typeof(DesktopControllerBase).GetField("currentTextInterface", Hidden);
+            var before = focused.GetValue(desktop);
+            var keyboard = (KeyboardBase)Field(desktop, "keyboard");
+            var hotkey = ((HotKeyConfig)Field(keyboard, "_hotKeyConfig")).GetHotkey(HotKeys.Button8);
+            Assert.True(hotkey.Active && hotkey.HotkeyCode == KeyCode.N7 && hotkey.Modifiers == 0);
+            try
+            {
+                FocusEditor(desktop);
+
+                Assert.False(keyboard.SendKeyEvents(new KeyEvent(KeyEventType.KeyPressed, 0, KeyCode.N7, "7")));
+
+                Assert.Equal("7", typed.Text(0, typed.Caret));
+            }
+            finally
+            {
+                typed.Deactivate();
+                focused.SetValue(desktop, before);
             }
         }
 
