@@ -47,17 +47,7 @@ namespace Tests.Gui
             var progress = (ProgressViewController)Field(main, "_progressViewController");
             var input = Path.GetTempFileName() + ".pdf";
             File.Copy(_manyPages ??= MakeManyPages(_server.Root), input);
-            var settings = new OCRProcessSettings
-            {
-                Language = "Danish",
-                InputFile = input,
-                OutputFormat = "CDORD",
-                OutputFile = Path.GetTempFileName(),
-                Mode = OCRProcessingModes.ImageReader,
-                PDFFormat = "",
-                ScreenRect = new System.Drawing.RectangleF(0, 0, 400, 100),
-                WindowScale = 1
-            };
+            var settings = ImageReaderOcr(input);
             var running = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var finished = new TaskCompletionSource<OCR_DTO>(TaskCreationOptions.RunContinuationsAsynchronously);
             var read = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -98,55 +88,63 @@ namespace Tests.Gui
             }
         }
 
-        // A program that Accessibility can't read gets the focus: the program knows its text from the keys typed there.
-        // A word chosen in the prediction window replaces the word at the text's end, with a space after it, by keys.
-        [Fact]
-        public async Task PredictionWindow_ChosenWordIsTypedIntoAProgramWithoutAccessibility()
+        // Runs the test while a program that Accessibility can't read has the focus (as macOS tells when it is
+        // activated): the program knows its text from the keys typed there.
+        static async Task InEditor(ViewController main, Func<KeyboardBase, GenerelIntegration, Task> test)
         {
-            var main = await RunningProgram.MainWindow(_server);
             var desktop = Field(main, "_desktopI");
             var typed = (GenerelIntegration)Field(desktop, "_generelIntegration");
             var focused = typeof(DesktopControllerBase).GetField("currentTextInterface", Hidden);
             var before = focused.GetValue(desktop);
-            await Click(main, BName.WordPrediction);
             try
             {
-                FocusEditor(desktop);
-                var keyboard = (KeyboardBase)Field(desktop, "keyboard");
-                foreach (var key in new[] { "h", "u" })
-                {
-                    keyboard.SendKeyEvents(new KeyEvent(KeyEventType.KeyPressed, 0, KeyCode.None, key));
-                }
-                var prediction = Shown<WordPredictionViewController>().ContentViewController;
-                var words = (List<ButtonWordList>)Field(prediction, "_mainListWords");
-                var waited = Stopwatch.StartNew();
-                ButtonWordList word;
-                while ((word = words.FirstOrDefault(b => b.Title.StartsWith("hu"))) == null && waited.Elapsed < Wait)
-                {
-                    await Task.Delay(50);
-                }
-                Assert.NotNull(word);
-                string chosen = null;
-                word.Activated += (s, e) => chosen = word.Title;
-
-                word.PerformClick(null);
-
-                Assert.Equal(chosen + " ", typed.Text(0, typed.Caret));
+                var editor = Activator.CreateInstance(typeof(NSRunningApplication), Hidden, null, new object[] { "com.example.editor" }, null);
+                var activated = Activator.CreateInstance(typeof(NSWorkspaceApplicationEventArgs), Hidden, null, new object[] { null, editor }, null);
+                desktop.GetType().GetMethod("NewApplication", Hidden).Invoke(desktop, new[] { null, activated });
+                await test((KeyboardBase)Field(desktop, "keyboard"), typed);
             }
             finally
             {
                 typed.Deactivate();
                 focused.SetValue(desktop, before);
-                await Click(main, BName.WordPrediction);
             }
         }
 
-        // A program without accessibility gets the focus, as macOS tells when it is activated.
-        static void FocusEditor(object desktop)
+        // A word chosen in the prediction window replaces the word at the text's end, with a space after it, by keys.
+        [Fact]
+        public async Task PredictionWindow_ChosenWordIsTypedIntoAProgramWithoutAccessibility()
         {
-            var editor = Activator.CreateInstance(typeof(NSRunningApplication), Hidden, null, new object[] { "com.example.editor" }, null);
-            var activated = Activator.CreateInstance(typeof(NSWorkspaceApplicationEventArgs), Hidden, null, new object[] { null, editor }, null);
-            desktop.GetType().GetMethod("NewApplication", Hidden).Invoke(desktop, new[] { null, activated });
+            var main = await RunningProgram.MainWindow(_server);
+            await Click(main, BName.WordPrediction);
+            try
+            {
+                await InEditor(main, async (keyboard, typed) =>
+                {
+                    foreach (var key in new[] { "h", "u" })
+                    {
+                        keyboard.SendKeyEvents(new KeyEvent(KeyEventType.KeyPressed, 0, KeyCode.None, key));
+                    }
+                    var prediction = Shown<WordPredictionViewController>().ContentViewController;
+                    var words = (List<ButtonWordList>)Field(prediction, "_mainListWords");
+                    var waited = Stopwatch.StartNew();
+                    ButtonWordList word;
+                    while ((word = words.FirstOrDefault(b => b.Title.StartsWith("hu"))) == null && waited.Elapsed < Wait)
+                    {
+                        await Task.Delay(50);
+                    }
+                    Assert.NotNull(word);
+                    string chosen = null;
+                    word.Activated += (s, e) => chosen = word.Title;
+
+                    word.PerformClick(null);
+
+                    Assert.Equal(chosen + " ", typed.Text(0, typed.Caret));
+                });
+            }
+            finally
+            {
+                await Click(main, BName.WordPrediction);
+            }
         }
 
         // A digit is a hot key of the installed settings (Button8 is a plain 7) that nothing acts on: typed, it still
@@ -155,26 +153,16 @@ namespace Tests.Gui
         public async Task DigitKey_ReachesTheKeyHandlers()
         {
             var main = await RunningProgram.MainWindow(_server);
-            var desktop = Field(main, "_desktopI");
-            var typed = (GenerelIntegration)Field(desktop, "_generelIntegration");
-            var focused = typeof(DesktopControllerBase).GetField("currentTextInterface", Hidden);
-            var before = focused.GetValue(desktop);
-            var keyboard = (KeyboardBase)Field(desktop, "keyboard");
-            var hotkey = ((HotKeyConfig)Field(keyboard, "_hotKeyConfig")).GetHotkey(HotKeys.Button8);
-            Assert.True(hotkey.Active && hotkey.HotkeyCode == KeyCode.N7 && hotkey.Modifiers == 0);
-            try
+            await InEditor(main, (keyboard, typed) =>
             {
-                FocusEditor(desktop);
+                var hotkey = ((HotKeyConfig)Field(keyboard, "_hotKeyConfig")).GetHotkey(HotKeys.Button8);
+                Assert.True(hotkey.Active && hotkey.HotkeyCode == KeyCode.N7 && hotkey.Modifiers == 0);
 
                 Assert.False(keyboard.SendKeyEvents(new KeyEvent(KeyEventType.KeyPressed, 0, KeyCode.N7, "7")));
 
                 Assert.Equal("7", typed.Text(0, typed.Caret));
-            }
-            finally
-            {
-                typed.Deactivate();
-                focused.SetValue(desktop, before);
-            }
+                return Task.CompletedTask;
+            });
         }
 
         // The profile (Danish) names the dictionary the window opens on, online as locally: there "hund" is found.

@@ -128,17 +128,7 @@ namespace Tests.Gui
             reader.Started += start;
             try
             {
-                main.SendStartOCR(main, new OCRProcessSettings
-                {
-                    Language = "Danish",
-                    InputFile = input,
-                    OutputFormat = "CDORD",
-                    OutputFile = Path.GetTempFileName(),
-                    Mode = OCRProcessingModes.ImageReader,
-                    PDFFormat = "",
-                    ScreenRect = new System.Drawing.RectangleF(0, 0, 400, 100),
-                    WindowScale = 1
-                });
+                main.SendStartOCR(main, ImageReaderOcr(input));
 
                 Assert.Equal("Hej verden", (await read.Task.WaitAsync(RunningProgram.Wait)).Trim());
                 await started.Task.WaitAsync(RunningProgram.Wait);

@@ -42,17 +42,7 @@ namespace Tests.Gui
             NSAlert.Running += running;
             try
             {
-                main.SendStartOCR(main, new OCRProcessSettings
-                {
-                    Language = "Danish",
-                    InputFile = input,
-                    OutputFormat = "CDORD",
-                    OutputFile = Path.GetTempFileName(),
-                    Mode = OCRProcessingModes.ImageReader,
-                    PDFFormat = "",
-                    ScreenRect = new System.Drawing.RectangleF(0, 0, 400, 100),
-                    WindowScale = 1
-                });
+                main.SendStartOCR(main, ImageReaderOcr(input));
                 cancel.PerformClick(null);
                 NSAlert.Running -= running;
 

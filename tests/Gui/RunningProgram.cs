@@ -86,6 +86,22 @@ namespace Tests.Gui
             return AsyncVoid.Run(() => control.PerformClick(null)).WaitAsync(Wait);
         }
 
+        // What the image reader hands the main window to read a file aloud by OCR
+        public static OCRProcessSettings ImageReaderOcr(string input)
+        {
+            return new OCRProcessSettings
+            {
+                Language = "Danish",
+                InputFile = input,
+                OutputFormat = "CDORD",
+                OutputFile = System.IO.Path.GetTempFileName(),
+                Mode = OCRProcessingModes.ImageReader,
+                PDFFormat = "",
+                ScreenRect = new System.Drawing.RectangleF(0, 0, 400, 100),
+                WindowScale = 1
+            };
+        }
+
         // An outlet (or other property) of a controller, as its code reads it
         public static T Outlet<T>(object owner, string name)
         {
