@@ -32,8 +32,9 @@ namespace Tests.Gui
         }
 
         // The list's add item opens MyTerm for a new list, whose save creates it on the own terms service; the new
-        // list's edit button opens MyTerm on it, where a word is added and saved; the terms list shows the list, and a
-        // click on it chooses it for the profile and the suggestions; its delete button deletes it.
+        // list's tile shows its name, and its edit button opens MyTerm on it, where two words are added, one chosen by its
+        // check box and deleted, and the rest saved; a click on the list chooses it for the profile and the suggestions;
+        // its delete button deletes it.
         [Fact]
         public async Task TermsListWindow_OwnListMadeFilledAndChosen_ReachesTheServiceProfileAndSuggestions()
         {
@@ -46,7 +47,7 @@ namespace Tests.Gui
             var terms = (TermsListViewController)window.ContentViewController;
             var name = "Egne ord " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            await AsyncVoid.Run(() => OwnListItem(terms, t => t.IsAddButton).MouseDown(null)).WaitAsync(Wait);
+            await AsyncVoid.Run(() => Item<MyTermsItemController>(terms, t => t.MyTerms.IsAddButton).MouseDown(null)).WaitAsync(Wait);
             var myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
             var nameField = Outlet<NSTextField>(myTerm, "TermsNameTextField");
             nameField.StringValue = name;
@@ -54,10 +55,17 @@ namespace Tests.Gui
             await Click(Outlet<NSButton>(myTerm, "SaveButton"));
             Assert.Null(Shown<MyTermViewController>());
 
-            await Click(Outlet<NSButton>(OwnListItem(terms, t => t.Name == name), "EditButton"));
+            var tile = OwnListItem(terms, t => t.Name == name);
+            Assert.Equal(name, Outlet<NSTextField>(tile, "MyTermLabelTextField").StringValue);
+            await Click(Outlet<NSButton>(tile, "EditButton"));
             myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
-            Outlet<NSTextView>(myTerm, "TermsContentTextView").Value = "skovsnegl";
+            Outlet<NSTextView>(myTerm, "TermsContentTextView").Value = "skovsnegl regnorm";
             Outlet<NSButton>(myTerm, "AddButton").PerformClick(null);
+            // the row's check box has no outlet: it is the row's one button besides the two edit buttons
+            var row = Item<MyTermWordItemController>(Outlet<NSCollectionView>(myTerm, "WordsCollectionView"), w => w.MyWord.Word == "regnorm");
+            var rowButtons = new[] { Outlet<NSButton>(row, "EditButton"), Outlet<NSButton>(row, "EditImageButton") };
+            await Click(row.View.Subviews.OfType<NSButton>().Except(rowButtons).Single());
+            await Click(Outlet<NSButton>(myTerm, "DeleteButton"));
             await Click(Outlet<NSButton>(myTerm, "SaveButton"));
             Assert.Null(Shown<MyTermViewController>());
 
@@ -84,14 +92,48 @@ namespace Tests.Gui
             Assert.NotEqual(ErrorTypes.None, (await new MyTermsService(_server.Log, resourceManager).ReadAsync(list.Id)).errorType);
         }
 
-        // The own terms item of the terms list's collection view, as AppKit asks its data source for the items it lays out.
+        // A system list's tile shows its name and picture; a click on its check box chooses it for the profile, a second
+        // click unchooses it; a click on the tile chooses it too, and turns its check box on.
+        [Fact]
+        public async Task TermsListWindow_SystemListTile_ShowsItsNameAndItsCheckBoxChoosesIt()
+        {
+            var main = await MainWindow(_server);
+            var terms = (TermsListViewController)((TermsListWindowController)Field(main, "_termsListWindowController")).ContentViewController;
+            var profile = (ProfileController)Field(Field(main, "_core"), "_profileHandler");
+            var tile = Item<TermsItemController>(terms, t => t.Terms.Name == "Dyr" && !t.Terms.Selected);
+            Assert.Equal("Dyr", Outlet<NSTextField>(tile, "TermLabelTextField").StringValue);
+            Assert.NotNull(Outlet<NSImageView>(tile, "TermImageView").Image);
+
+            var checkBox = Outlet<NSButton>(tile, "TermCheckedBox");
+            await Click(checkBox);
+            Assert.True(tile.Terms.Selected);
+            Assert.True(profile.ActiveTerms[tile.Terms.Id]);
+            await Click(checkBox);
+            Assert.False(profile.ActiveTerms.ContainsKey(tile.Terms.Id));
+
+            tile.MouseDown(null);
+            Assert.Equal(NSCellStateValue.On, checkBox.State);
+            Assert.True(profile.ActiveTerms.ContainsKey(tile.Terms.Id));
+            tile.MouseDown(null);
+        }
+
         static MyTermsItemController OwnListItem(TermsListViewController terms, Func<MyTermsModel, bool> which)
         {
-            var view = Outlet<NSCollectionView>(terms, "TermsCollectionView");
+            return Item<MyTermsItemController>(terms, item => which(item.MyTerms));
+        }
+
+        static T Item<T>(TermsListViewController terms, Func<T, bool> which) where T : NSCollectionViewItem
+        {
+            return Item(Outlet<NSCollectionView>(terms, "TermsCollectionView"), which);
+        }
+
+        // An item of a collection view, as AppKit asks its data source for the items it lays out.
+        static T Item<T>(NSCollectionView view, Func<T, bool> which) where T : NSCollectionViewItem
+        {
             var items = Enumerable.Range(0, (int)view.DataSource.GetNumberOfSections(view))
                 .SelectMany(s => Enumerable.Range(0, (int)view.DataSource.GetNumberofItems(view, s)).Select(i => NSIndexPath.FromItemSection(i, s)))
                 .Select(path => view.DataSource.GetItem(view, path));
-            return items.OfType<MyTermsItemController>().FirstOrDefault(item => which(item.MyTerms));
+            return items.OfType<T>().FirstOrDefault(which);
         }
     }
 }

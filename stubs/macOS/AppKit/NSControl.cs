@@ -1,7 +1,8 @@
 // Stand-in (macOS frameworks): AppKit's controls (NSControl and its cells, buttons, text fields, sliders, switches,
 // pop-up buttons, image views, progress indicators, boxes, stack, scroll and text views). A control keeps its value
 // and settings and draws nothing. PerformClick is a click: it raises Activated and sends the control's Action to
-// its Target; a pop-up button's selection and a text field's text change only when the code sets them.
+// its Target; a pop-up button's selection and a text field's text change only when the code sets them. A check box
+// bound to a key path (NSBinding.cs) writes its new state there before its action is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -206,6 +207,8 @@ namespace AppKit
 
         public Selector Action { get; set; }
 
+        internal Action WriteBoundValue { get; set; }
+
         public NSCell Cell
         {
             get => _cell ??= CreateCell();
@@ -258,6 +261,7 @@ namespace AppKit
                 return;
             }
             Clicked();
+            WriteBoundValue?.Invoke();
             Activated?.Invoke(this, EventArgs.Empty);
             (Cell as NSActionCell)?.RaiseActivated(this);
             if (Action != null)

@@ -11,11 +11,12 @@
 //   property such as delegate); <action selector=".." target="id"/> of a control gives it that Target and Action,
 //   which its click sends; <segue kind="relationship" relationship="window.shadowedContentViewController"
 //   destination="id"/> gives a window controller its content view controller; <segue kind="embed" ../> under a
-//   view controller makes the destination its child (with PrepareForSegue).
+//   view controller makes the destination its child (with PrepareForSegue); <binding name=".." destination="id"
+//   keyPath=".."/> of a view binds it to that object's key path (NSBinding.cs).
 // An object is made through its handle constructor ((NativeHandle) or (IntPtr)), else (NSCoder), else (). Once all
 // are connected each hears AwakeFromNib, and then a window controller is given its content view controller. The
 // application scene of the main storyboard (<application> with its delegate outlet) gives NSApplication.Main its
-// delegate. Layout, other attributes (sizes, fonts), bindings and images are not read.
+// delegate. Layout, other attributes (sizes, fonts) and images are not read.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -209,6 +210,10 @@ namespace AppKit
                 {
                     control.Target = Build(Find(connection.GetAttribute("target")));
                     control.Action = new Selector(connection.GetAttribute("selector"));
+                }
+                else if (connection.Name == "binding" && obj is NSView bound)
+                {
+                    NSBinding.Bind(bound, connection.GetAttribute("name"), Build(Find(destination)), connection.GetAttribute("keyPath"));
                 }
                 else if (connection.Name == "segue" && connection.GetAttribute("kind") == "relationship"
                     && connection.GetAttribute("relationship").EndsWith("ContentViewController", StringComparison.OrdinalIgnoreCase)

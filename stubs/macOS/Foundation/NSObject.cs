@@ -1,6 +1,7 @@
 // Stand-in (macOS frameworks): Foundation.NSObject, the base of every object. Each object gets a handle under which
 // Runtime.GetNSObject and NSString.FromHandle find it again; it keeps what is set on it and draws or sends nothing.
 // Bindings made for the Objective-C runtime (ClassHandle, InitializeHandle) run against the native stand-in.
+// DidChangeValue tells the nib's bindings that observe the key (AppKit/NSBinding.cs).
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;
@@ -104,8 +105,11 @@ namespace Foundation
         {
         }
 
+        internal event Action<string> KeyChanged;
+
         public virtual void DidChangeValue(string forKey)
         {
+            KeyChanged?.Invoke(forKey);
         }
 
         public void InvokeOnMainThread(Action action)
