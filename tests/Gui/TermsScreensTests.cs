@@ -31,7 +31,7 @@ namespace Tests.Gui
             _server = server;
         }
 
-        // The list's add item opens MyTerm for a new list, whose save creates it on the own terms service; the new
+        // The list's add item (no check box, no edit button) opens MyTerm for a new list, whose save creates it on the own terms service; the new
         // list's tile shows its name, and its edit button opens MyTerm on it, where two words are added, one chosen by its
         // check box and deleted, and the rest saved; a click on the list chooses it for the profile and the suggestions;
         // its delete button deletes it.
@@ -47,7 +47,9 @@ namespace Tests.Gui
             var terms = (TermsListViewController)window.ContentViewController;
             var name = "Egne ord " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            await AsyncVoid.Run(() => Item<MyTermsItemController>(terms, t => t.MyTerms.IsAddButton).MouseDown(null)).WaitAsync(Wait);
+            var addTile = Item<MyTermsItemController>(terms, t => t.MyTerms.IsAddButton);
+            Assert.True(Outlet<NSButton>(addTile, "EditButton").Hidden && Outlet<NSButton>(addTile, "MyTermCheckBox").Hidden);
+            await AsyncVoid.Run(() => addTile.MouseDown(null)).WaitAsync(Wait);
             var myTerm = (MyTermViewController)Shown<MyTermViewController>().ContentViewController;
             var nameField = Outlet<NSTextField>(myTerm, "TermsNameTextField");
             nameField.StringValue = name;
