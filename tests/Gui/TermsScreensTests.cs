@@ -31,10 +31,10 @@ namespace Tests.Gui
             _server = server;
         }
 
-        // The list's add item (no check box, no edit button) opens MyTerm for a new list, whose save creates it on the own terms service; the new
-        // list's tile shows its name, and its edit button opens MyTerm on it, where two words are added, one chosen by its
-        // check box and deleted, and the rest saved; a click on the list chooses it for the profile and the suggestions;
-        // its delete button deletes it.
+        // The list's add item (no check box, no edit button) opens MyTerm for a new list, whose save creates it on the
+        // own terms service; the new list's tile shows its name, and its edit button opens MyTerm on it, where two words
+        // are added, one chosen by its check box and deleted, and the rest saved; a click on the list chooses it for the
+        // profile and the suggestions; its delete button deletes it.
         [Fact]
         public async Task TermsListWindow_OwnListMadeFilledAndChosen_ReachesTheServiceProfileAndSuggestions()
         {
