@@ -207,6 +207,7 @@ namespace DesktopIntegrationWin
             if ((args.WindowHandle != Win32.GetForegroundWindow()) &&
                 (!Win32.IsChild(Win32.GetForegroundWindow(), args.WindowHandle)))
             {
+                _contextTimer.Start();
                 return;
             }
 
@@ -230,6 +231,7 @@ namespace DesktopIntegrationWin
                 if (currentTextInterfaceWin.KeepFocus(args.WindowHandle, windowClassName, appName))
                 {
                     _log.LogDebug(GetType(), $"Keepfocus {counter} {currentTextInterfaceWin.Name}");
+                    _contextTimer.Start();
                     return;
                 }
             }
@@ -239,6 +241,7 @@ namespace DesktopIntegrationWin
                 if (win.IsMatch(windowClassName))
                 {
                     _log.LogDebug(GetType(), $"Ignore window {counter}");
+                    _contextTimer.Start();
                     return;
                 }
             }
@@ -296,19 +299,20 @@ namespace DesktopIntegrationWin
 
         private void OnContextTimerEvent(Object source, ElapsedEventArgs e)
         {
-            if (_nextTextInterface != null)
+            var nextTextInterface = _nextTextInterface;
+            if (nextTextInterface != null)
             {
                 _contextTimer.Stop();
                 if (currentTextInterfaceWin != null)
                 {
                     currentTextInterfaceWin.Deactivate();
                 }
-                currentTextInterface = _nextTextInterface;
-                currentTextInterfaceWin = _nextTextInterface;
+                currentTextInterface = nextTextInterface;
+                currentTextInterfaceWin = nextTextInterface;
 
                 currentTextInterface.Activate();
                 _log.LogDebug(GetType(), "Currentinterface " + currentTextInterface.Name);
-                _nextTextInterface = null;
+                System.Threading.Interlocked.CompareExchange(ref _nextTextInterface, null, nextTextInterface);
 
                 ContextChangedTrigger();
                 _log.LogDebug(GetType(), "After context changed");
