@@ -324,7 +324,7 @@ namespace DesktopIntegrationWin
         {
                 Console.WriteLine("Set focus");
                 Win32.SwitchToThisWindow(ProgramHwnd, true);
-                new System.Threading.ManualResetEvent(false).WaitOne(500);
+                using (var waitHandle = new System.Threading.ManualResetEvent(false)) waitHandle.WaitOne(500);
         }
 
         public Programs SourceProgram()
