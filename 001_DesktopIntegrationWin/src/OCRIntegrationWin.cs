@@ -24,10 +24,15 @@ namespace DesktopIntegrationWin
         {
             if( _highlightWindow != null)
             {
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                var window = _highlightWindow;
+                var dispatcher = window.Dispatcher;
+                if (!dispatcher.HasShutdownStarted && !dispatcher.HasShutdownFinished)
                 {
-                    _highlightWindow.Close();
-                });
+                    dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        window.Close();
+                    }));
+                }
                 _highlightWindow = null;
             }
         }
