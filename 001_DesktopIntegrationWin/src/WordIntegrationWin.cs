@@ -239,7 +239,7 @@ namespace DesktopIntegrationWin
         {
             _log.LogDebug(GetType(), "Called");
             Win32.SwitchToThisWindow(_intPtrWordHwnd, true);
-            new System.Threading.ManualResetEvent(false).WaitOne(500);
+            using (var waitEvent = new System.Threading.ManualResetEvent(false)) waitEvent.WaitOne(500);
         }
 
         public Programs SourceProgram()
