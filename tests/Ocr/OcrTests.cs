@@ -121,6 +121,27 @@ namespace Tests.Ocr
             Assert.Equal(expected == ProcessStatus.OK ? 4 : 0, new FileInfo(settings.OutputFile).Length);
         }
 
+        // Cancel while the file is still uploading: the GUI asks first ("Keep"), then the answer Yes cancels; the OCR
+        // ends once, as cancelled, and downloads nothing.
+        [Fact]
+        public async Task Online_CancelWhileUploading_EndsCancelled()
+        {
+            var uploaded = new TaskCompletionSource();
+            var service = new ScriptedOcrService(new[] { OCRState.InQueue, OCRState.Finished }, ErrorTypes.None, uploaded.Task);
+            var ocr = new OCRController(new OnlineOCRService(_server.Log, service));
+            var finished = new TaskCompletionSource<OCR_DTO>(TaskCreationOptions.RunContinuationsAsynchronously);
+            ocr.Finish += (s, e) => finished.TrySetResult(e);
+
+            ocr.ConvertFile(this, Settings("pdf"));
+            await service.Uploading.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            ocr.CancelOCR(this, CancelMode.Keep);
+            ocr.CancelOCR(this, CancelMode.Cancel);
+            uploaded.SetResult();
+
+            Assert.Equal(ProcessStatus.Cancelled, (await finished.Task.WaitAsync(TimeSpan.FromSeconds(60))).Status);
+            Assert.False(service.Downloaded);
+        }
+
         OCRProcessSettings Settings(string format)
         {
             // As 026 gives them: the screen reader a captured .PNG to CDORD, the file dialog a file to pdf; both write a temp file.
@@ -170,18 +191,24 @@ namespace Tests.Ocr
             readonly Queue<OCRState> _states;
             readonly ErrorTypes _error;
             readonly Guid _id = Guid.NewGuid();
+            readonly Task _uploaded;
 
-            public ScriptedOcrService(OCRState[] states, ErrorTypes error)
+            public ScriptedOcrService(OCRState[] states, ErrorTypes error, Task uploaded = null)
             {
                 _states = new Queue<OCRState>(states);
                 _error = error;
+                _uploaded = uploaded ?? Task.CompletedTask;
             }
 
             public bool Downloaded { get; private set; }
 
-            public Task<(ErrorTypes, OCRResponse)> ProcessToOCRAsync(string language, string inputMimeType, string outputMimeType, string pdfExportFormat, byte[] content)
+            public TaskCompletionSource Uploading { get; } = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public async Task<(ErrorTypes, OCRResponse)> ProcessToOCRAsync(string language, string inputMimeType, string outputMimeType, string pdfExportFormat, byte[] content)
             {
-                return Task.FromResult(_error == ErrorTypes.None ? (_error, Next()) : (_error, (OCRResponse)null));
+                Uploading.TrySetResult();
+                await _uploaded;
+                return _error == ErrorTypes.None ? (_error, Next()) : (_error, (OCRResponse)null);
             }
 
             public Task<(ErrorTypes, OCRResponse)> GetTaskProgressAsync(Guid id)
