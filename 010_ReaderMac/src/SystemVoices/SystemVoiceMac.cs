@@ -66,8 +66,8 @@ namespace ReaderMac.SystemVoices
             name = $"{attribute["VoiceName"]} (Apple)";
             this.identifier = attribute["VoiceIdentifier"].ToString();
             locale = attribute["VoiceLocaleIdentifier"].ToString().Replace("_", "-");
-            Rate = 1;
-            Volume = 1f;
+            rate = 1;
+            volume = 1f;
 
             switch (attribute["VoiceGender"].ToString())
             {
