@@ -165,6 +165,10 @@ namespace Tests.ReaderOnlineTests
             Assert.Contains(provider.GetAllAvailableVoices(), voice => voice.Locale == "en-GB");
             Assert.Equal((true, true, false, false), (provider.SupportTts("espeak-da"), provider.SupportLetterName("espeak-da"),
                 provider.SupportLetterSound("espeak-da"), provider.SupportMathematics("espeak-da")));
+
+            // A second sign-in loads the list again: each voice stays in it once.
+            Assert.True(await provider.LoadVoices());
+            Assert.Single(provider.AvailableVoices("da-DK"));
         }
     }
 
