@@ -51,7 +51,7 @@ namespace Online.Services
             try
             {
                 using (HttpClient client = new HttpClient(new HttpClientHandler().FetchHandlerWithProxyCheck(base.Url, log)))
-                using (HttpResponseMessage r = await client.GetAsync(callUrl))
+                using (HttpResponseMessage r = await client.GetAsync(callUrl).ConfigureAwait(false))
                 {
                     return r.IsSuccessStatusCode;
                 }
