@@ -67,13 +67,14 @@ namespace Tests.TermsTests
             Assert.True(read.ReadMyTerms("10002"));
             Assert.Equal(new Dictionary<string, int> { { "Hesten", 2 }, { "løber", 1 }, { "springer", 1 } }, read.Words);
 
-            read.AddWords("løber", true);
+            // A web address is left out, and the words after it on the line are kept.
+            read.AddWords("løber https://skole.dk/heste trav", true);
             read.DeleteWord("springer");
             read.SaveToFile("Heste", "10002");
 
             var edited = NewMyTerms();
             edited.ReadMyTerms("10002");
-            Assert.Equal(new Dictionary<string, int> { { "Hesten", 2 }, { "løber", 2 } }, edited.Words);
+            Assert.Equal(new Dictionary<string, int> { { "Hesten", 2 }, { "løber", 2 }, { "trav", 1 } }, edited.Words);
         }
 
         [Fact]
