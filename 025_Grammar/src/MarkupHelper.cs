@@ -90,11 +90,13 @@ namespace Grammar
           if (!items.ContainsKey(currentInTextIndex))
           {
             _log.LogWarning(GetType(), "Items are not matched in tokenized text");
+            index++;
             continue;
           }
           // skip if new line
           if (items[currentInTextIndex].IsNewLine())
           {
+            index++;
             continue;
           }
           var item = items[currentInTextIndex];
