@@ -50,11 +50,15 @@ namespace Grammar
         return;
       }
 
-      _tokenSource = new CancellationTokenSource();
+      var tokenSource = new CancellationTokenSource();
+      _tokenSource = tokenSource;
 
-      await Task.Run(() => WaitForResult(response.Item2, (status) => response.Item2.State = status, _tokenSource.Token));
+      await Task.Run(() => WaitForResult(response.Item2, (status) => response.Item2.State = status, tokenSource.Token));
 
-      _tokenSource = null;
+      if (_tokenSource == tokenSource)
+      {
+        _tokenSource = null;
+      }
 
       if (response.Item2.State != AnalysisRequestState.Finished && response.Item2.State != AnalysisRequestState.Canceled)
       {
@@ -65,6 +69,11 @@ namespace Grammar
       if (response.Item2.State == AnalysisRequestState.Finished)
       {
         var result = await GetSpellingErrorResult(response.Item2.Identifier);
+
+        if (result == null)
+        {
+          return;
+        }
 
         GetSpellingErrorsFinished?.Invoke(this, ((text), ExtractSpellingErrors(text, result)));
       }
@@ -112,7 +121,7 @@ namespace Grammar
         return null;
       }
 
-      return result.Item2;
+      return result.Item2 ?? new List<AnalysisResult>();
     }
 
     // Gets spelling errors from list of analysis results based and returns these.
@@ -129,6 +138,11 @@ namespace Grammar
 
       foreach (var item in result)
       {
+        if (item?.Spans == null)
+        {
+          continue;
+        }
+
         foreach (var span in item.Spans)
         {
           if (string.Compare(span.Label, "SPELLING", true) == 0)
