@@ -59,11 +59,20 @@ namespace Grammar
         return;
       }
 
-      _tokenSource = new CancellationTokenSource();
+      var tokenSource = new CancellationTokenSource();
+      _tokenSource = tokenSource;
 
-      await Task.Run(() => WaitForResult(response.Item2, (status) => response.Item2.State = status, _tokenSource.Token));
+      await Task.Run(() => WaitForResult(response.Item2, (status) => response.Item2.State = status, tokenSource.Token));
 
-      _tokenSource = null;
+      if (_tokenSource == tokenSource)
+      {
+        _tokenSource = null;
+      }
+
+      if (response.Item2.State == AnalysisRequestState.Canceled)
+      {
+        return;
+      }
 
       if (response.Item2.State != AnalysisRequestState.Finished && response.Item2.State != AnalysisRequestState.Canceled)
       {
