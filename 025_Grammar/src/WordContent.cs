@@ -19,8 +19,9 @@ public class WordContent {
     set {
       if(string.IsNullOrEmpty(value)) {
         _text = string.Empty;
+      } else {
+        _text = System.Web.HttpUtility.HtmlEncode(value);
       }
-      _text = System.Web.HttpUtility.HtmlEncode(value);
     }
   }
   public string FieldType { get; set; }
