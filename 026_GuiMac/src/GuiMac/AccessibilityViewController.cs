@@ -62,6 +62,7 @@ namespace GuiMac
             timer.Interval = 500;
             timer.AutoReset = false;
             timer.Start();
+            timer.Elapsed -= Timer_Elapsed;
             timer.Elapsed += Timer_Elapsed;
         }
 
