@@ -80,7 +80,9 @@ namespace GuiMac.GUI_Classes.UpdaterService
                     {
                         AlertWindowUtils.ShowModal(
                             Resources.Sparkle_MessageTitle,
-                            Resources.Sparkle_ShowCannotDownloadAppcastMessage);
+                            result.Status == UpdateStatus.UpdateNotAvailable
+                                ? Resources.Sparkle_ShowVersionIsUpToDateMessage
+                                : Resources.Sparkle_ShowCannotDownloadAppcastMessage);
                     }
                     return;
                 }
