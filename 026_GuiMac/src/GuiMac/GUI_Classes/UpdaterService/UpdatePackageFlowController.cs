@@ -65,6 +65,7 @@ namespace GuiMac.GUI_Classes.UpdaterService
 
             if (!File.Exists(_packagePath))
             {
+                var partPath = _packagePath + ".part";
                 using (var http = new HttpClient())
                 using (var resp = await http.GetAsync(pkgUrl, HttpCompletionOption.ResponseHeadersRead))
                 {
@@ -72,7 +73,7 @@ namespace GuiMac.GUI_Classes.UpdaterService
 
                     var total = resp.Content.Headers.ContentLength;
                     await using var input = await resp.Content.ReadAsStreamAsync();
-                    await using var output = File.Create(_packagePath);
+                    await using var output = File.Create(partPath);
                     var buffer = new byte[64 * 1024];
                     long readTotal = 0;
 
@@ -88,6 +89,7 @@ namespace GuiMac.GUI_Classes.UpdaterService
                             progress?.Report((double)readTotal / total.Value);
                     }
                 }
+                File.Move(partPath, _packagePath, true);
             }
 
             if (!IsPackageSignatureValid(viewController as UpdaterServiceViewController, _packagePath))
