@@ -46,11 +46,12 @@ public class TranslationManager
             return;
         }
 
+        bool performTranslate = config.TranslationsEnabled && ShouldPerformTranslate();
         _translate.SourceLanguage = _translationConfig.SourceLanguage;
         _translate.TargetLanguage = _translationConfig.TargetLanguage;
         _languages = await _translate.ListAvailableLanguagesAsync();
 
-        if (config.TranslationsEnabled && ShouldPerformTranslate())
+        if (performTranslate)
         {
             await _translate.TranslateTextAsync(_translateContext.SourceText);
         }
