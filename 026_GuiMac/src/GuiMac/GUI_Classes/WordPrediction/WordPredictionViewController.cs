@@ -1456,6 +1456,8 @@ namespace GuiMac.GUI_Classes.WordPrediction
             view.WantsLayer = true;
             view.Cell.BackgroundColor = NSColor.Clear;
             view.Alignment = NSTextAlignment.Center;
+            view.MouseEnterEvent -= LookupWordListEnterEvent;
+            view.MouseExitEvent -= LookupWordListExitEvent;
             view.MouseEnterEvent += LookupWordListEnterEvent;
             view.MouseExitEvent += LookupWordListExitEvent;
         }
@@ -2362,7 +2364,7 @@ namespace GuiMac.GUI_Classes.WordPrediction
 
         private void InsertWord(string word, WordEntry entry, int index)
         {
-            if (entry.WordOrigin == WordOrigin.Translation)
+            if (entry?.WordOrigin == WordOrigin.Translation)
             {
                 InsertTranslation(word);
                 return;
