@@ -20,6 +20,9 @@ namespace GuiMac
         [DllImport("/System/Library/Frameworks/Carbon.framework/Carbon", EntryPoint = "TISGetInputSourceProperty")]
         static extern NativeHandle TISGetInputSourceProperty(NativeHandle inputSource, IntPtr propertyKey);
 
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRelease")]
+        static extern void CFRelease(NativeHandle cf);
+
         public KeyboardLayoutManager()
         {
             _log = AppDelegate.Log;
@@ -67,17 +70,24 @@ namespace GuiMac
                     return null;
                 }
 
-                var inputSourceIdPtr = TISGetInputSourceProperty(sourceRef, TISPropertyInputSourceID.Handle);
-
-                if (inputSourceIdPtr == IntPtr.Zero)
+                try
                 {
-                    _log.LogDebug(GetType(), "Failed to retrieve the input source ID.");
-                    return null;
+                    var inputSourceIdPtr = TISGetInputSourceProperty(sourceRef, TISPropertyInputSourceID.Handle);
+
+                    if (inputSourceIdPtr == IntPtr.Zero)
+                    {
+                        _log.LogDebug(GetType(), "Failed to retrieve the input source ID.");
+                        return null;
+                    }
+
+                    var inputSourceId = Runtime.GetNSObject<NSString>(inputSourceIdPtr);
+
+                    return inputSourceId?.ToString();
                 }
-
-                var inputSourceId = Runtime.GetNSObject<NSString>(inputSourceIdPtr);
-
-                return inputSourceId?.ToString();
+                finally
+                {
+                    CFRelease(sourceRef);
+                }
             }
             catch (Exception)
             {
