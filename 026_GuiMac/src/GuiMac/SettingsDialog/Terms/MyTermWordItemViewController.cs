@@ -12,6 +12,7 @@ namespace GuiMac.SettingsDialog.Terms
     public class MyTermWordItemViewController : NSViewController, IHasSelectableItem
     {
         private ILog _log;
+        private MyTermViewController _trackedParent;
 
         public event EventHandler<MyTermWordModel> ModelSelectedChanged;
         public event EventHandler<StringEventArgs> ModelWordChanged;
@@ -49,11 +50,25 @@ namespace GuiMac.SettingsDialog.Terms
             Label.ResizeNow();
         }
 
+        public override void ViewDidDisappear()
+        {
+            base.ViewDidDisappear();
+
+            if (_trackedParent != null)
+            {
+                Label.ReadTextEvent -= _trackedParent.HandleReadTextEvent;
+                _trackedParent = null;
+            }
+        }
+
         private void InitTracking()
         {
             var parent = Parent;
-            if (parent != null)
+            if (parent != null && _trackedParent == null)
+            {
                 Label.ReadTextEvent += parent.HandleReadTextEvent;
+                _trackedParent = parent;
+            }
         }
 
         private void EditButton_Activated(object sender, EventArgs e)
