@@ -9,6 +9,7 @@ namespace CoreAnimation
     public class CALayer : NSObject
     {
         readonly List<CALayer> _sublayers = new List<CALayer>();
+        CALayer _superlayer;
 
         public CGColor BackgroundColor { get; set; }
 
@@ -31,6 +32,13 @@ namespace CoreAnimation
         public void AddSublayer(CALayer layer)
         {
             _sublayers.Add(layer);
+            layer._superlayer = this;
+        }
+
+        public void RemoveFromSuperLayer()
+        {
+            _superlayer?._sublayers.Remove(this);
+            _superlayer = null;
         }
     }
 
