@@ -37,12 +37,12 @@ namespace GuiMac.SettingsDialog
 		#endregion
 
 		#region Constructors
-		[Export ("initWithCoder:")]
 		public RuleItemController (IntPtr handle) : base (handle)
 		{
 		}
 
 		// Called when loading from the XIB
+		[Export ("initWithCoder:")]
 		public RuleItemController (NSCoder coder) : base (coder)
 		{
 		}
