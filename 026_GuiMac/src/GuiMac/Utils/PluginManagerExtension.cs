@@ -20,7 +20,7 @@ public static class PluginManagerExtension
             alert.RunModal();
         }
 
-        if (state == PluginState.NotInstalled)
+        else if (state == PluginState.NotInstalled)
         {
             pluginManager?.Install(false);
         }
