@@ -51,7 +51,8 @@ public class TrackableComponent<TView> : IDisposable where TView : NSView, ITrac
 
     private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
-        _view.InvokeOnMainThread(() => { _view.ReadText(); });
+        var view = _view;
+        view?.InvokeOnMainThread(() => { _view?.ReadText(); });
     }
 
     public void Dispose()
