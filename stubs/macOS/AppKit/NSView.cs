@@ -283,6 +283,7 @@ namespace AppKit
 
     public enum NSLayoutRelation : long
     {
+        LessThanOrEqual = -1,
         Equal = 0,
         GreaterThanOrEqual = 1
     }
@@ -340,6 +341,9 @@ namespace AppKit
 
         public NSLayoutConstraint ConstraintGreaterThanOrEqualTo(NSLayoutAnchor<AnchorType> anchor, NFloat constant) =>
             NSLayoutConstraint.Create(View, Attribute, NSLayoutRelation.GreaterThanOrEqual, anchor.View, anchor.Attribute, 1, constant);
+
+        public NSLayoutConstraint ConstraintLessThanOrEqualTo(NSLayoutAnchor<AnchorType> anchor, NFloat constant) =>
+            NSLayoutConstraint.Create(View, Attribute, NSLayoutRelation.LessThanOrEqual, anchor.View, anchor.Attribute, 1, constant);
     }
 
     public class NSLayoutXAxisAnchor : NSLayoutAnchor<NSLayoutXAxisAnchor>

@@ -123,8 +123,8 @@ namespace GuiMac.Utils
             {
                 var trailing = trailingMinMargin ?? 0;
                 constraints.Add(trailingAnchorTo != null
-                    ? view.TrailingAnchor.ConstraintGreaterThanOrEqualTo(alignTrailing ? trailingAnchorTo.TrailingAnchor : trailingAnchorTo.LeadingAnchor, -trailing)
-                    : view.TrailingAnchor.ConstraintGreaterThanOrEqualTo(superview.TrailingAnchor, -trailing));
+                    ? view.TrailingAnchor.ConstraintLessThanOrEqualTo(alignTrailing ? trailingAnchorTo.TrailingAnchor : trailingAnchorTo.LeadingAnchor, -trailing)
+                    : view.TrailingAnchor.ConstraintLessThanOrEqualTo(superview.TrailingAnchor, -trailing));
             }
 
             NSLayoutConstraint.ActivateConstraints(constraints.ToArray());
