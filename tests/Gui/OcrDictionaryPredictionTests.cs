@@ -35,7 +35,7 @@ namespace Tests.Gui
         }
 
         // A many-page OCR runs on the server while the client polls it; Cancel asks first: "No" (the first button)
-        // lets it finish with its text, "Yes" ends it as cancelled, with nothing written.
+        // lets it finish with its text, "Yes" ends it as cancelled, its files deleted.
         [Theory]
         [InlineData(NSAlertButtonReturn.First)]
         [InlineData(NSAlertButtonReturn.Second)]
@@ -74,7 +74,7 @@ namespace Tests.Gui
                 else
                 {
                     Assert.Equal(ProcessStatus.Cancelled, result.Status);
-                    Assert.Equal(0, new FileInfo(settings.OutputFile).Length);
+                    Assert.False(File.Exists(settings.OutputFile));
                     Assert.False(read.Task.IsCompleted);
                 }
             }

@@ -64,6 +64,24 @@ namespace Tests.Gui
 
             Assert.Equal(new[] { BName.CdordMenu, BName.More, BName.ProfileOpen, BName.ProfileSettings, BName.ReadSpeedSetting, BName.Speed,
                 BName.WordPrediction, BName.BtnPredictionLowercase, BName.TTSSettings, BName.Support, BName.Minimized }, shown);
+
+            // A new layout, as a profile change gives it, lays out its own buttons (the others keep no width).
+            var layout = (Layout)Field(main, "_layout");
+            var full = layout.ButtonsProfileFull;
+            try
+            {
+                layout.ButtonsProfileFull = full.Where(id => id != BName.Support).ToList();
+                main.GuiLayoutChanged(this, layout);
+                var laidOut = main.View.Subviews.OfType<Button>().Where(b => b.Frame.Width > 0).Select(b => b.Id).ToList();
+
+                Assert.DoesNotContain(BName.Support, laidOut);
+                Assert.Contains(BName.ReadSpeedSetting, laidOut);
+            }
+            finally
+            {
+                layout.ButtonsProfileFull = full;
+                main.GuiLayoutChanged(this, layout);
+            }
         }
 
         // The toolbar's play button reads the text of the program in focus, as the desktop integration announced it;

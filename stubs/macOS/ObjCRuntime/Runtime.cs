@@ -14,6 +14,12 @@ namespace ObjCRuntime
         {
             return NSObject.Lookup(handle) as T;
         }
+
+        // A handle the stand-in doesn't know gets a new object of that type around it.
+        public static T GetINativeObject<T>(IntPtr handle, bool owns) where T : NSObject
+        {
+            return GetNSObject<T>(handle) ?? (T)Activator.CreateInstance(typeof(T), handle);
+        }
     }
 }
 
