@@ -200,7 +200,7 @@ public class VoiceDownloadItem : NSView {
     private void StopProgressBar()
     {
 	    ProgressIndicator.Hidden = true;
-	    if (!ProgressIndicator.Indeterminate)
+	    if (ProgressIndicator.Indeterminate)
 	    {
 		    ProgressIndicator.StopAnimation(this);
 	    }
