@@ -178,6 +178,7 @@ public class VoiceDownloadViewController : ChildViewController<SettingsMenuViewC
             item.InstallLanguagePackStarted();
             var result = await GetPackageManager().InstallPackage(packageViewModel.InstallInfo);
             item.InstallLanguagePackFinished();
+            didInstallPackage = result == ErrorTypes.Ok;
             if (result == ErrorTypes.PkgNotInstalled)
             {
 				item.SetPkgNotInstalledMessage();
