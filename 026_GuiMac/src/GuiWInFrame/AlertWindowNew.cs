@@ -196,7 +196,9 @@ namespace GuiWInFrame {
             // Blocks until a button handler hides the window or it is closed, then the result
             // stored by that handler or by Window_Closing is returned.
             ms.ShowDialog();
-            return ms.Result;
+            var result = ms.Result;
+            ms.Close();
+            return result;
         }
 
         /// <summary>
