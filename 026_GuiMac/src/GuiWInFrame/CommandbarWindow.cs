@@ -99,6 +99,10 @@ namespace GuiWInFrame {
                     if (result.Item1 != ErrorTypes.NoError)
                     {
                         _log.LogStandard(GetType(), "Error updating myterms.");
+                        AlertWindow.ShowModal(this, Resource.CdOrdLabel, "The list could not be saved.", AlertWindowButton.OK, MessageBoxImage.None);
+                        NameTextbox.IsEnabled = true;
+                        TextBasisTextbox.IsEnabled = true;
+                        return;
                     }
                 }
             }
@@ -136,6 +140,14 @@ namespace GuiWInFrame {
                         {
                             _log.LogStandard(GetType(), "Error updating myterms.");
                         }
+                    }
+                    else
+                    {
+                        _log.LogStandard(GetType(), "Error creating myterms.");
+                        AlertWindow.ShowModal(this, Resource.CdOrdLabel, "The list could not be saved.", AlertWindowButton.OK, MessageBoxImage.None);
+                        NameTextbox.IsEnabled = true;
+                        TextBasisTextbox.IsEnabled = true;
+                        return;
                     }
                 }
             }
@@ -239,7 +251,7 @@ namespace GuiWInFrame {
                 if (e.Key == System.Windows.Input.Key.Return) {
                     var tag = tb.Tag.ToString();
                     var change = tb.Text;
-                    if (change != tag)
+                    if (change != tag && !_myTerms.Words.ContainsKey(change))
                     {
                         var kvp = _myTerms.Words.SingleOrDefault(x => x.Key == tag);
                         var count = kvp.Value;
