@@ -133,6 +133,7 @@ namespace GuiWInFrame.Controls
         public void SetHightlight(bool highlight)
         {
             Highlight = highlight;
+            SetImage();
         }
 
         public Color BackgroundColor
@@ -213,7 +214,7 @@ namespace GuiWInFrame.Controls
             stackPnl.Children.Clear();
             Height = size;
             VerticalAlignment = VerticalAlignment.Stretch;
-            img.Source = this.icon;
+            SetImage();
             img.Height = 20;
             Padding = new Thickness(8, 2, 8, 2);
             stackPnl.Orientation = Orientation.Vertical;
@@ -238,8 +239,8 @@ namespace GuiWInFrame.Controls
                 stackPnl.Children.Add(textBlock);
             }
             
-            Background = System.Windows.Media.Brushes.White;
-            BorderBrush = System.Windows.Media.Brushes.White;
+            Background = new SolidColorBrush(backgroundColor);
+            BorderBrush = new SolidColorBrush(backgroundColor);
             ToolTip = title;
             Content = stackPnl;
         }
