@@ -46,6 +46,10 @@ namespace GuiWInFrame
 
                 firstX = mousePosition.X;
                 firstY = mousePosition.Y;
+                startX = firstX;
+                startY = firstY;
+                width = 0;
+                height = 0;
 
                 selectBox = new Window();
                 selectBox.WindowStyle = WindowStyle.None;
