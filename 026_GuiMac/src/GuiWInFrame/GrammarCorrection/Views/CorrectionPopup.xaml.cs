@@ -159,7 +159,7 @@ namespace GuiWInFrame.GrammarCorrection.Views
                         var run = inlineRun as Run;
                         if (!char.IsLetterOrDigit(run.Text[0]))
                         {
-                            if ((inlineRun.NextInline as Run).Text == " ")
+                            if ((inlineRun.NextInline as Run)?.Text == " ")
                                 run.Text = "";
                             else
                                 run.Text = " ";
