@@ -334,11 +334,11 @@ namespace GuiWInFrame.GrammarCorrection.Views
     {
       if (ReferenceEquals(e.Command, ApplicationCommands.Copy) || ReferenceEquals(e.Command, ApplicationCommands.Cut))
       {
-        var range = new TextRange(CorrectionRichTextBox.Document.ContentStart, CorrectionRichTextBox.Document.ContentEnd);
+        var range = CorrectionRichTextBox.Selection;
         Clipboard.SetText(range.Text);
         if (ReferenceEquals(e.Command, ApplicationCommands.Cut))
         {
-          CorrectionRichTextBox.Document.Blocks.Clear();
+          range.Text = string.Empty;
         }
 
         e.Handled = true;
