@@ -71,6 +71,14 @@ namespace GuiWInFrame.GrammarCorrection.Views
       if (e == null || string.IsNullOrEmpty(e.Word))
         return;
       _suggestionsPopupViewModel.UpdateSuggestions(e.Word, e.Suggestions);
+      if (e.Suggestions == null)
+      {
+        SpellingSuggestionsLabel.Content = Properties.Resource.SpellingSuggestionsListNoSuggestions;
+      }
+      else
+      {
+        SpellingSuggestionsLabel.Content = Properties.Resource.SpellingSuggestionsList;
+      }
       ToogleSpinner();
     }
 
