@@ -66,7 +66,7 @@ namespace GuiWInFrame
 
             foreach (ToolStripMenuItem item in changeLanguageItem.DropDownItems)
             {
-                if (item.Tag.ToString() == currentCulture)
+                if (string.Equals(item.Tag.ToString(), currentCulture, StringComparison.OrdinalIgnoreCase))
                 {
                     item.Checked = true;
                 }
