@@ -84,6 +84,8 @@ namespace GuiWInFrame
         private void InitLanguageComboBox()
         {
 
+            LanguageCombo.Items.Clear();
+
             foreach (var s in _languageConvert.Sorted())
             {
 
@@ -152,7 +154,7 @@ namespace GuiWInFrame
                 _ocrConfig.Locale = iso;
             }
 
-            _ocrConfig.PDFexportFormat = string.Compare(settings.OutputFormat, "TEXT_ON_IMAGE", true) == 0 ? PDFExportFormat.TextOnImage : PDFExportFormat.ImageOnText;
+            _ocrConfig.PDFexportFormat = string.Compare(settings.PDFFormat, "TEXT_ON_IMAGE", true) == 0 ? PDFExportFormat.TextOnImage : PDFExportFormat.ImageOnText;
 
             _ocrConfig.outputFormat = settings.OutputFormat;
 
@@ -198,14 +200,17 @@ namespace GuiWInFrame
         {
             try
             {
-                if (!File.Exists(toPath))
+                if (File.Exists(toPath))
                 {
-                    File.Move(fromPath, toPath);
+                    File.Delete(toPath);
                 }
+                File.Move(fromPath, toPath);
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                _log.LogDebug(GetType(), "Error moving file" + ex.Message);
+                MessageBox.Show(ex.Message);
                 return false;
             }
         }
