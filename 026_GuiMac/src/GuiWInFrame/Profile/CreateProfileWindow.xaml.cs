@@ -127,6 +127,11 @@ namespace GuiWInFrame.Profile
 
             var currentLanguage = LanguageComboBox.SelectedItem as LanguageModel;
             var currentVoice = VoiceComboBox.SelectedItem as VoiceModel;
+            if (currentLanguage == null || currentVoice == null)
+            {
+                MessageBox.Show("Missing language or voice");
+                return;
+            }
 
             CreateProfileInfo createProfileInfo = new CreateProfileInfo
             {
