@@ -602,7 +602,7 @@ namespace GuiWInFrame
         {
             if (SpeedTextBox.Text.TryParse(0.25, 4.0, out double speed))
             {
-                SpeedSlider.Value = speed;
+                SpeedSlider.Value = SpeedValueConverter.ConvertToSliderValue(speed);
                 parentWindow.SendReadingSpeed(speed);
             }
         }
@@ -665,7 +665,7 @@ namespace GuiWInFrame
                         if ((cb.Name == "GroupCheckbox") && ((int)cb.Tag == sgngvm.InternalSubgroupId))
                         {
                             sgngvm.Open = true;
-                            subgroupRuleSelectedId = (int)cb.Tag;
+                            subgroupRuleSelectedId = sgngvm.Id;
                             subgroupRulesCollectionView?.Refresh();
                             ruleRulesCollectionView?.Refresh();
                         }
@@ -1106,6 +1106,7 @@ namespace GuiWInFrame
         private void Window_Activated(object sender, EventArgs e)
         {
             _useGoogleImageSearchStatus = _resourceManager.DoSearchGoogleImages;
+            GoogleImageSearchToggle.Source = _useGoogleImageSearchStatus ? _onImage : _offImage;
             hotkeysState = _resourceManager.HotkeysState;
         }
         private void ReadTooltips_MouseUp(object sender, MouseButtonEventArgs e)
