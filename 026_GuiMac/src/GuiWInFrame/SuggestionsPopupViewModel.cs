@@ -61,6 +61,7 @@ namespace GuiWInFrame
                 // Called with no name, so CallerMemberName supplies "Word".
                 OnPropertyChanged();
                 OnPropertyChanged("Suggestions");
+                OnPropertyChanged("HasWord");
             }
         }
 
@@ -78,6 +79,7 @@ namespace GuiWInFrame
                 _suggestionsDictionary[word] = suggestions;
             }
             OnPropertyChanged("Suggestions");
+            OnPropertyChanged("HasWord");
         }
 
         public bool HasWord
