@@ -174,7 +174,12 @@ namespace GuiWInFrame
         private void GetTermsLists()
         {
             _termsListsController.GetTermsLists(_userLanguage);
-            _termsCollection = _termsListsController.GetTerms();
+            var allTerms = _termsListsController.GetTerms();
+            _termsCollection.Clear();
+            foreach (var term in allTerms)
+            {
+                _termsCollection.Add(term);
+            }
 
             var allSubjects = _termsListsController.GetSubjects();
             _subjectsCollection.Clear();
@@ -184,8 +189,19 @@ namespace GuiWInFrame
                 _subjectsCollection.Add(subject);
             }
 
-            _categoriesCollection = _termsListsController.GetCategories();
-            _myTermsCollection = _termsListsController.GetMyTerms();
+            var allCategories = _termsListsController.GetCategories();
+            _categoriesCollection.Clear();
+            foreach (var category in allCategories)
+            {
+                _categoriesCollection.Add(category);
+            }
+
+            var allMyTerms = _termsListsController.GetMyTerms();
+            _myTermsCollection.Clear();
+            foreach (var myTerm in allMyTerms)
+            {
+                _myTermsCollection.Add(myTerm);
+            }
 
             _myTermsCollection.Insert(AddButtonIndex, new MyTermsListViewModel()
                                                                            {
@@ -559,12 +575,14 @@ namespace GuiWInFrame
 
             if (button == null) return;
 
+            var deleted = false;
             var res = AlertWindow.ShowModal(this, Resource.CdOrdLabel, Resource.AreYouSurePrompt, AlertWindowButton.YesNo);
             if (res == AlertWindowResult.Yes)
             {
                 if (_resourceManager.UseService(OnlineService.Terms))
                 {
                     var (errorType, _) = await new MyTermsService(_log, _resourceManager).DeleteAsync(button.Tag.ToString()!);
+                    deleted = errorType == ErrorTypes.NoError;
 
                     if (errorType != ErrorTypes.NoError)
                     {
@@ -574,14 +592,18 @@ namespace GuiWInFrame
                 else
                 {
                     var result = (_termsListsController as TermsListsController).DeleteMyTermsList(int.Parse(button.Tag.ToString()!));
+                    deleted = result;
                     if (!result)
                     {
                         AlertWindow.ShowModal(this, Resource.CdOrdLabel, Resource.ErrorDeletingMyTerms, AlertWindowButton.OK);
                     }
                 }
             }
-            TriggerActivatedMyTermListChanged(button.Tag.ToString()!, false);
-            TextChanged?.Invoke(this, EventArgs.Empty);
+            if (deleted)
+            {
+                TriggerActivatedMyTermListChanged(button.Tag.ToString()!, false);
+                TextChanged?.Invoke(this, EventArgs.Empty);
+            }
             GetTermsLists();
         }
 
