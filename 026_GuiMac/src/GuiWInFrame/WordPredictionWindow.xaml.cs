@@ -281,13 +281,20 @@ namespace GuiWInFrame
         /// </summary>
         public void HandleTranslateReadTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            // Runs on a timer thread; the timer disposes itself before the request so the field is
-            // free for the next hover.
-            DisposeTranslateReadTimer();
-            _log.LogDebug(GetType(), "Translation Read Timer has run out");
-            _log.LogDebug(GetType(), "about to read: " + _translationToRead);
-            GuiTextRequest?.Invoke(this, new SimpleReadRequest(_translationLanguage, _translationToRead));
-            _translationToRead = "";
+            // Handled on the UI thread, and a timer that has since been replaced is ignored; the
+            // timer disposes itself before the request so the field is free for the next hover.
+            Dispatcher.Invoke(() =>
+            {
+                if (sender != _readTimer)
+                {
+                    return;
+                }
+                DisposeTranslateReadTimer();
+                _log.LogDebug(GetType(), "Translation Read Timer has run out");
+                _log.LogDebug(GetType(), "about to read: " + _translationToRead);
+                GuiTextRequest?.Invoke(this, new SimpleReadRequest(_translationLanguage, _translationToRead));
+                _translationToRead = "";
+            });
         }
 
         private void DisposeTranslateReadTimer()
@@ -890,6 +897,30 @@ namespace GuiWInFrame
                         return;
                     }
                 }
+                else
+                {
+                    try
+                    {
+                        text.Replace(caret, caret, translationToInsert);
+                    }
+                    catch (Exception e)
+                    {
+                        _log.LogException(GetType(), "Error inserting text", e);
+                        return;
+                    }
+                }
+            }
+            else
+            {
+                try
+                {
+                    text.Replace(caret, caret, translationToInsert);
+                }
+                catch (Exception e)
+                {
+                    _log.LogException(GetType(), "Error inserting text", e);
+                    return;
+                }
             }
 
 
@@ -1070,14 +1101,22 @@ namespace GuiWInFrame
         /// </summary>
         public void HandleTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            // Runs on a timer thread. Recording the word as last read stops it being read again on
-            // re-entry until the pointer leaves the list.
-            DisposeReadTimer();
-            _log.LogDebug(GetType(), "Timer has run out");
-            _log.LogDebug(GetType(), "about to read: " + _wordToRead);
-            _lastWordRead = _wordToRead;
-            GuiTextRequest?.Invoke(this, new SimpleReadRequest(_wordToRead));
-            _wordToRead = "";
+            // Handled on the UI thread, and a timer that has since been replaced is ignored.
+            // Recording the word as last read stops it being read again on re-entry until the
+            // pointer leaves the list.
+            Dispatcher.Invoke(() =>
+            {
+                if (sender != _readTimer)
+                {
+                    return;
+                }
+                DisposeReadTimer();
+                _log.LogDebug(GetType(), "Timer has run out");
+                _log.LogDebug(GetType(), "about to read: " + _wordToRead);
+                _lastWordRead = _wordToRead;
+                GuiTextRequest?.Invoke(this, new SimpleReadRequest(_wordToRead));
+                _wordToRead = "";
+            });
         }
 
         /// <summary>
