@@ -98,12 +98,12 @@ namespace GuiWInFrame{
             Win32.GetGUIThreadInfo(0, ref guiInfo);
 
             //Fill Point struct X and Y will be the left and top of the caret rect
-            var point = new DesktopIntegrationWin.Native.Point { X = guiInfo.rcCaret.Left - (int)(Width / 2), Y = guiInfo.rcCaret.Top - (int)(Height) };
+            var point = new DesktopIntegrationWin.Native.Point { X = guiInfo.rcCaret.Left, Y = guiInfo.rcCaret.Top };
 
             //Calculate where on OUR SCREEN the caret is
             Win32.ClientToScreen(guiInfo.hwndCaret, ref point);
             var scale = getScalingFactor();
-            return new System.Windows.Point((int)(point.X / scale), (int)(point.Y / scale)); 
+            return new System.Windows.Point((int)(point.X / scale - Width / 2), (int)(point.Y / scale - Height)); 
         }
 
         private float getScalingFactor()
