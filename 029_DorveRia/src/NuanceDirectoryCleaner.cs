@@ -9,6 +9,8 @@ namespace DorveRia
     {
         private readonly ILog _log;
         private Timer _timer;
+        private readonly object _timerLock = new object();
+        private bool _stopped;
         private readonly NuanceVoiceConfig _config;
 
         public NuanceDirectoryCleaner(ILog log, NuanceVoiceConfig voiceConfig)
@@ -34,7 +36,10 @@ namespace DorveRia
         {
             _timer.Stop();
             CleanUp();
-            _timer.Start();
+            lock (_timerLock)
+            {
+                if (!_stopped) _timer.Start();
+            }
         }
 
         private bool EnsureWorkFolder()
@@ -99,7 +104,11 @@ namespace DorveRia
 
         public void Stop()
         {
-            _timer?.Stop();
+            lock (_timerLock)
+            {
+                _stopped = true;
+                _timer?.Stop();
+            }
         }
     }
 }

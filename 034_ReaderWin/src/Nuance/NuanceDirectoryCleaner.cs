@@ -10,6 +10,8 @@ namespace ReaderWin.Nuance
         #region Members
 
         private Timer _timer;
+        private readonly object _timerLock = new object();
+        private bool _stopped;
         private readonly NuanceVoiceConfig _config;
         private readonly ILog _log;
 
@@ -48,7 +50,10 @@ namespace ReaderWin.Nuance
         {
             _timer.Stop();
             CleanUp();
-            _timer.Start();
+            lock (_timerLock)
+            {
+                if (!_stopped) _timer.Start();
+            }
         }
 
         private bool EnsureWorkFolder()
@@ -115,7 +120,11 @@ namespace ReaderWin.Nuance
 
         public void Stop()
         {
-            _timer?.Stop();
+            lock (_timerLock)
+            {
+                _stopped = true;
+                _timer?.Stop();
+            }
         }
     }
 }
