@@ -244,6 +244,7 @@ namespace DorveRia
                     {
                         CallServiceError?.Invoke(this, response.Error);
                         _log.LogDebug(GetType(), "StartSpeakingToFile, Service could not generate audio file");
+                        return false;
                     }
                     return true;
                 }
@@ -398,7 +399,13 @@ namespace DorveRia
 
                 if (_audioPlayer.IsPlaying)
                 {
-                    _highlightTimer.Start();
+                    lock (_timerLock) {
+                        try {
+                            if (sender == _highlightTimer) _highlightTimer?.Start();
+                        } catch (ObjectDisposedException) {
+                            _log.LogCritical(GetType(), "HighlightTimer_Elapsed, Timer was disposed during callback");
+                        }
+                    }
                 }
             }
         }
