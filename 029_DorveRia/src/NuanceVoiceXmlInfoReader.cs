@@ -72,6 +72,10 @@ namespace DorveRia
                 _log.LogException(GetType(), "Path to long error in " + _resourceManager.GetNuanceVoicesPath(), e);
                 return null;
             }
+            catch(DirectoryNotFoundException e){
+                _log.LogException(GetType(), "Directory not found " + _resourceManager.GetNuanceVoicesPath(), e);
+                return null;
+            }
 
         }
 
@@ -113,11 +117,13 @@ namespace DorveRia
         private NuanceVoiceInfo ReadFile(string filename)
         {
 		    var xmlDoc = new XmlDocument();
-            var reader = new XmlTextReader(filename);
-		    reader.WhitespaceHandling = System.Xml.WhitespaceHandling.None;
-            reader.XmlResolver = null;
-		    reader.MoveToContent();
-		    xmlDoc.Load(reader);
+            using (var reader = new XmlTextReader(filename))
+            {
+		        reader.WhitespaceHandling = System.Xml.WhitespaceHandling.None;
+                reader.XmlResolver = null;
+		        reader.MoveToContent();
+		        xmlDoc.Load(reader);
+            }
             var node = xmlDoc.SelectSingleNode("NUANCE/HEADER/PARAMETERS");
             Enum.TryParse(FetchNodeValue(node,"gender"), out VoiceGender gender);
             var info = new NuanceVoiceInfo
