@@ -100,6 +100,7 @@ namespace PackageManagerMac
             catch (Exception ex)
             {
                 _log.LogException(GetType(), $"Could not download/install package {installInfo.FileUrl}", ex);
+                throw;
             }
         }
     }
