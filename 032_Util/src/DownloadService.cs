@@ -34,7 +34,8 @@ namespace Util
                 }
 
                 //Setup the request
-                HttpResponseMessage response = await _client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token);
+                using (HttpResponseMessage response = await _client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token))
+                {
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -80,16 +81,17 @@ namespace Util
                         }
                     } while (isMoreDataToRead);
                 }
+                }
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
         private Stream OpenStream(string path)
         {
-            return new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None, bufferSize);
+            return new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize);
         }
     }
 }
