@@ -317,7 +317,7 @@ namespace Util
                 return parts[occurence];
             }
 
-            return value;
+            return occurence == 0 ? value : string.Empty;
         }
     }
 }

@@ -46,8 +46,8 @@ namespace Tests.UtilTests
 
         [Theory]
         [InlineData("nb-NO", "nb", "NO")]
-        [InlineData("en_GB", "en", "en_GB")]
-        [InlineData("dan", "da", "dan")]
+        [InlineData("en_GB", "en", "")]
+        [InlineData("dan", "da", "")]
         [InlineData("", "", "")]
         public void LanguageAndCountryCode_AreTheFirstAndSecondPartOfALocale(string locale, string language, string country)
         {
