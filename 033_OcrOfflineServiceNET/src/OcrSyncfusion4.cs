@@ -167,12 +167,19 @@ namespace OcrOfflineServiceNET
           ms.Position = 0;
 
           Bitmap img = (Bitmap)Image.FromStream(ms);
+          double scaleFactor = 4.0;
+          using (Bitmap original = img)
+          {
+            img = new Bitmap(original, (int)(original.Width * scaleFactor), (int)(original.Height * scaleFactor));
+          }
           ms.Close();
           ms.Dispose();
-          double scaleFactor = 4.0;
-          img = new Bitmap(img, (int)(img.Width * scaleFactor), (int)(img.Height * scaleFactor));
 
-          processor.PerformOCR(img, tessData, out OCRLayoutResult ocrDoc);
+          OCRLayoutResult ocrDoc;
+          using (img)
+          {
+            processor.PerformOCR(img, tessData, out ocrDoc);
+          }
 
           var outputJason = ocrDoc.OCRLayoutResultToJson(scaleFactor);
           await WriteStringFileAsync(outputJason, outputFileName);
@@ -203,9 +210,12 @@ namespace OcrOfflineServiceNET
 
           await WriteOutput(pdfLDoc4, outputFileName, returnMimeType);
         }
-        if (!isCanceled)
+        lock (lockObject)
         {
-          Finish?.Invoke(this, ProcessStatus.Success);
+          if (!isCanceled && !cancelInProgress)
+          {
+            Finish?.Invoke(this, ProcessStatus.Success);
+          }
         }
       }
     }
@@ -221,6 +231,10 @@ namespace OcrOfflineServiceNET
 
         await WriteBytesToFileAsync(outStream.ToArray(), outputFileName);
       }
+      else
+      {
+        pdfLDoc.Close(true);
+      }
     }
 
     private byte[] ReadBytesFromFile(string filePath)
@@ -230,7 +244,7 @@ namespace OcrOfflineServiceNET
 
     private async Task WriteBytesToFileAsync(byte[] bytes, string fileName)
     {
-      using (FileStream SourceStream = File.Open(fileName, FileMode.OpenOrCreate))
+      using (FileStream SourceStream = File.Open(fileName, FileMode.Create))
       {
         SourceStream.Seek(0, SeekOrigin.End);
         await SourceStream.WriteAsync(bytes, 0, bytes.Length);
