@@ -25,7 +25,7 @@ namespace OcrOfflineServiceNET
       { "Korean", "kor" },
       { "NorwegianBokmal", "nor" },
       { "NorwegianNynorsk", "nor" },
-      { "DutchBelgian", "deu" },
+      { "DutchBelgian", "nld" },
       { "Dutch", "nld" },
       { "Polish", "pol" },
       { "PortugueseBrazilian", "por" },
@@ -36,7 +36,7 @@ namespace OcrOfflineServiceNET
       { "Turkish", "tur" },
       { "Slovak", "slk" },
       { "Swedish", "swe" },
-      { "ChinesePRC", "chi_tra" },
+      { "ChinesePRC", "chi_sim" },
       { "ChineseTaiwan", "chi_tra" },
       { "Chinese", "chi_tra" }
     };
