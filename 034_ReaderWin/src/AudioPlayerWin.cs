@@ -19,6 +19,7 @@ namespace ReaderWin
         private readonly ILog _log;
 
         private WaveOutEvent outputDevice;
+        private MediaFoundationReader currentAudioFile;
 
         #endregion Variables
 
@@ -101,7 +102,17 @@ namespace ReaderWin
             {
                 _log.LogDebug(GetType(), $"Soundlink {soundLink}");
                 var audioFile = new MediaFoundationReader(soundLink);
-                outputDevice.Init(audioFile);
+                try
+                {
+                    outputDevice.Init(audioFile);
+                }
+                catch
+                {
+                    audioFile.Dispose();
+                    throw;
+                }
+                currentAudioFile?.Dispose();
+                currentAudioFile = audioFile;
                 return true;
             }
             catch (Exception ex)
