@@ -82,10 +82,12 @@ public class NuanceVoice : IVoice  {
 		this._log.LogDebug(GetType(), "Called");
 		this._log.LogDebug(GetType(), "Completed");
 
-		if (this.LetterSoundInfo?.IsSupported == false) return;
+		if (this.LetterSoundInfo?.IsSupported != true) return;
 		var letterFilePath = this.LetterSoundInfo.GetLetterFilePath(this.Gender, letter);
-		if (string.IsNullOrEmpty(letterFilePath))
+		if (string.IsNullOrEmpty(letterFilePath)) {
 			this._log.LogCritical(GetType(), "Could not get letterfile");
+			return;
+		}
 		_audioPlayer.Play(letterFilePath);
 	}
 
@@ -160,6 +162,7 @@ public class NuanceVoice : IVoice  {
 				if (response.Error != ErrorTypes.NoError) {
 					this.CallServiceError?.Invoke(this, response.Error);
 					this._log.LogDebug(GetType(), "Service could not generate audio file");
+					return false;
 				}
 
 				return true;
