@@ -48,7 +48,7 @@ internal class NuanceVoiceProvider : BaseVoiceProvider
 
             try
             {
-                var nuanceVoice = new NuanceVoice(Log, nuanceVoiceInfo, new(GetLetterFolder("da-DK")));
+                var nuanceVoice = new NuanceVoice(Log, nuanceVoiceInfo, new(GetLetterFolder(nuanceVoiceInfo.LangCode)));
                 _allVoices.Add(nuanceVoice);
             }
             catch (Exception e)
