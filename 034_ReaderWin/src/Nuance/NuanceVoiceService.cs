@@ -158,6 +158,7 @@ public class NuanceVoiceService
                 {
                     this._log.LogException(GetType(), "Error in processing timestamp file: " + speakResponse.IndexFile,
                         e);
+                    continue;
                 }
 
                 speakTimestamps.Add(speakTimestamp);
