@@ -185,7 +185,7 @@ namespace ReaderWin.SAPI
             _log.LogDebug(GetType(), "Called");
             _log.LogDebug(GetType(), "Completed");
 
-            if (LetterSoundInfo?.IsSupported == false)
+            if (LetterSoundInfo?.IsSupported != true)
             {
                 return;
             }
@@ -193,6 +193,7 @@ namespace ReaderWin.SAPI
             if (string.IsNullOrEmpty(letterFile))
             {
                 _log.LogCritical(GetType(), "Could not get letterfile");
+                return;
             }
             _audioPlayer.Play(letterFile);
         }
