@@ -48,7 +48,7 @@ namespace ReaderWin.SAPI
                                                                                         22050, // Sampling rate (samples per second)
                                                                                         16,    // Bits per sample
                                                                                         1,     // Number of channels
-                                                                                        16000, // Average number of bytes per second
+                                                                                        44100, // Average number of bytes per second
                                                                                         2,     // Number of bytes of data block
                                                                                         null);
         private EventWaitHandle _waitHandle = new AutoResetEvent(false);
@@ -133,6 +133,7 @@ namespace ReaderWin.SAPI
                 promptBuilder.EndVoice();
 
                 _speechSynthesizer.SetOutputToWaveFile(fileName, _synthFormat);
+                _waitHandle.Reset();
                 _speechSynthesizer.SpeakAsync(promptBuilder);
                 _waitHandle.WaitOne();
             }
