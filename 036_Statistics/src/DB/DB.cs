@@ -70,10 +70,12 @@ namespace Statistics.DB
             {
                 command.CommandText = query;
                 AddParametersToCommand(parameters, command);
-                var reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var reader = command.ExecuteReader())
                 {
-                    items.Add(objectReader(reader));
+                    while (reader.Read())
+                    {
+                        items.Add(objectReader(reader));
+                    }
                 }
             }
             return items;
