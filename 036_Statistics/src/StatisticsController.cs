@@ -165,7 +165,10 @@ namespace Statistics
             if (!ShouldSaveStatistics())
                 return;
 
-            _evnts.Add(evnt);
+            lock (locker)
+            {
+                _evnts.Add(evnt);
+            }
 
             // Non-forced, so it enqueues only once the threshold is reached.
             CommitToQueue(false);
