@@ -219,7 +219,13 @@ namespace WordPrediction
 
             // A fresh settings object replaces the old one; its topic lists start empty and are
             // filled per request in PredictWords.
+            // Substitution rules set earlier are carried over to the new object.
+            SuggestionSettings previousSettings = _suggestionSettings;
             _suggestionSettings = WpDataMapper.GetFromConfig(wordPredictionConfig);
+            if (previousSettings != null)
+            {
+                _suggestionSettings.SubstitutionRules = previousSettings.SubstitutionRules;
+            }
             _workerQueue.EnqueueLastTask(_suggestionSettings, wordPredictionConfig.DictationMode ? wpReturnCase.RETURNCASE_DICTATION : wpReturnCase.RETURNCASE_NORMAL);
         }
 
