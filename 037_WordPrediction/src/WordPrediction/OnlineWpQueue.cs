@@ -107,8 +107,11 @@ namespace WordPrediction
         {
             try
             {
+                lock (this.locker)
+                {
+                    this.tasks.Enqueue(new OnlineWpTask());
+                }
                 this.waitHandle.Set();
-                this.tasks.Enqueue(new OnlineWpTask());
                 // The loop checks the token only at the top of an iteration, not during a running
                 // service call.
                 this.taskCancellation.Cancel();
@@ -190,9 +193,16 @@ namespace WordPrediction
             if (task.hasCaret)
             {
                 _log.LogDebug(GetType(), "Wordprediction is called");
+                wpReturnCase returnCase;
+                SuggestionSettings suggestionSettings;
+                lock (this.locker)
+                {
+                    returnCase = task.returnCase;
+                    suggestionSettings = task.suggestionSettings;
+                }
                 // call back return errorType and wordEntries
                 (ErrorTypes errorType, List<WordEntry> wordEntries) = await this.suggestionsService.GetSuggestionsAsync(
-                    task.Context, task.returnCase, task.suggestionSettings);
+                    task.Context, returnCase, suggestionSettings);
 
                 // if error raised return
                 if (errorType != ErrorTypes.NoError)
