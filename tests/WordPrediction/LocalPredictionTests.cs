@@ -135,10 +135,16 @@ namespace Tests.WordPrediction
             {
                 controller.TermsConfigChanged(this, new ActiveTermsListConfig(new Dictionary<string, bool> { { "10001", false } }));
                 var withTopic = await Predict(controller, () => controller.ContextChanged(this, new CaretText("en hede")));
+                // Another dictionary size loads a new engine, which gets the active lists again.
+                var smaller = DanishConfig();
+                smaller.DictionaryNumber = 3;
+                controller.WordPredictionConfigChanged(this, smaller);
+                var afterChange = await Predict(controller, () => controller.ContextChanged(this, new CaretText("en hede")));
                 controller.ActivatedTermsList(this, new ActivatedTermsList("10001", false, false));
                 var without = await Predict(controller, () => controller.ContextChanged(this, new CaretText("en hede")));
 
                 Assert.Equal(new[] { ("hedeslette", WordOrigin.Topic), ("hedebølge", WordOrigin.Topic) }, withTopic.Select(w => (w.Word, w.WordOrigin)));
+                Assert.Equal(withTopic.Select(w => w.Word), afterChange.Select(w => w.Word));
                 Assert.Empty(without);
             }
             finally

@@ -139,6 +139,7 @@ namespace WordPrediction
                 // The engine and queue are replaced before loading. The new queue has run no task,
                 // so EnqueueLastTask at the end does nothing until the next caret or context
                 // event.
+                workerQueue.CleanUp();
                 prediction = new PredictionCS();
                 workerQueue = new WordPredictionQueue(log, prediction);
                 prediction.setPaths(systemResourcePath, userResourcePath);
@@ -146,6 +147,8 @@ namespace WordPrediction
                     wordPredictionConfig.UserLanguage,
                     wordPredictionConfig.DictionaryNumber);
                 prediction.loadPrediction();
+                AddStoredTermsTopics();
+                AddStoredMyTermsTopics();
             }
 
             this.wordPredictionConfig = wordPredictionConfig;
@@ -197,6 +200,7 @@ namespace WordPrediction
                     path = userResourcePath + "/topics";
                 prediction.AddTopicCS(path, "" + id);
             }
+            AddStoredMyTermsTopics();
         }
 
         public void ActivatedTermsList(object sender, Shared.ActivatedTermsList termsList)
@@ -272,6 +276,33 @@ namespace WordPrediction
             // Calls resetTopic, like TermsConfigChanged, before adding each active id.
             prediction.resetTopic();
             foreach (var id in myTermsConfig.GetActiveMyTerms())
+            {
+                string path = systemResourcePath + "/topics";
+                if (int.Parse(id) > 10000)
+                    path = userResourcePath + "/topics";
+                prediction.AddTopicCS(path, "" + id);
+            }
+            AddStoredTermsTopics();
+        }
+
+        private void AddStoredTermsTopics()
+        {
+            if (activeTermsListConfig == null)
+                return;
+            foreach (var id in activeTermsListConfig.GetActiveTerms().Keys)
+            {
+                string path = systemResourcePath + "/topics";
+                if (int.Parse(id) > 10000)
+                    path = userResourcePath + "/topics";
+                prediction.AddTopicCS(path, "" + id);
+            }
+        }
+
+        private void AddStoredMyTermsTopics()
+        {
+            if (activeMyTermsListConfig == null)
+                return;
+            foreach (var id in activeMyTermsListConfig.GetActiveMyTerms())
             {
                 string path = systemResourcePath + "/topics";
                 if (int.Parse(id) > 10000)
