@@ -82,9 +82,12 @@ namespace WordPrediction
 
         public void CleanUp()
         {
-            waitHandle.Set();
-            tasks.Enqueue(new PredictionTask());
             _taskCancellation.Cancel();
+            lock (locker)
+            {
+                tasks.Enqueue(new PredictionTask());
+            }
+            waitHandle.Set();
             waitHandle.Close();
         }
 
@@ -111,11 +114,25 @@ namespace WordPrediction
                 // arrived during a prediction are served next.
                 if (task != null)
                 {
-                    CallPrediction(task);
+                    try
+                    {
+                        CallPrediction(task);
+                    }
+                    catch (Exception ex)
+                    {
+                        _log.LogDebug(GetType(), "Prediction failed: " + ex.Message);
+                    }
                 }
                 else
                 {
-                    waitHandle.WaitOne();
+                    try
+                    {
+                        waitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        return;
+                    }
                 }
             } while (true);
         }
