@@ -41,7 +41,7 @@ namespace Tests.Gui
             var main = await MainWindow(_server);
             // The settings window's suggestions page shows this window (SettingsSuggestionsViewController.TermsButton_Activated:
             // TermsListWindow.ShowWindow), the one ViewController built; closing it brings that page back
-            // (ReopenSettingsOnSuggestionsPage), whose scenes are mended apart. So the test works in the window's content
+            // (ReopenSettingsOnSuggestionsPage). So the test works in the window's content
             // as the program built it, without ordering the window front; the MyTerm windows close themselves on save.
             var window = (TermsListWindowController)Field(main, "_termsListWindowController");
             var terms = (TermsListViewController)window.ContentViewController;
