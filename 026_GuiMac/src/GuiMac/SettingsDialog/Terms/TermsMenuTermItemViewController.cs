@@ -165,7 +165,7 @@ namespace GuiMac.SettingsDialog.Terms
                 alert.AddButton(IntoWords.Resources.CancelButton);
 
                 nint ret = alert.RunSheetModal(this.View.Window);
-                if (ret == 1000)
+                if (ret == (int)NSAlertButtonReturn.First)
                 {
                     await this.Item.MenuController.DeleteMyTerms(myTermsModel);
                 }

@@ -776,9 +776,9 @@ namespace GuiMac.SettingsDialog.Terms
 
             switch (buttonPushed)
             {
-                case 1000:
+                case (long)NSAlertButtonReturn.First:
                     break;
-                case 1001:
+                case (long)NSAlertButtonReturn.Second:
                     ClearSelectedTerms();
                     break;
             }
