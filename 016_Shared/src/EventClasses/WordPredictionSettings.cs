@@ -7,14 +7,14 @@ namespace Shared.EventClasses
 	public class WordPredictionSettings
 	{
 		// List
-		public const int DefaultRowCountInListInList = 9;
-		private int _numberOfRowsInList = 9;
+		public const int DefaultRowCountInList = 9;
+		private int _numberOfRowsInList = DefaultRowCountInList;
 		public int NumberOfRowsInMainList
 		{
 			get => _numberOfRowsInList switch
 				{
-					< 1 => 1,
-					> 9 => 9,
+					< MinRowCountInList => MinRowCountInList,
+					> MaxRowCountInList => MaxRowCountInList,
 					_ => _numberOfRowsInList
 				};
 			set => _numberOfRowsInList = value;
@@ -24,13 +24,13 @@ namespace Shared.EventClasses
 
 		// Compact
 		public const int DefaultRowCountInCompact = 2;
-		private int _numberOfRowsInCompactList = 2;
+		private int _numberOfRowsInCompactList = DefaultRowCountInCompact;
 		public int NumberOfRowsInCompactList
 		{
 			get => _numberOfRowsInCompactList switch
 			{
-				< 1 => 1,
-				> 2 => 2,
+				< MinRowCountInCompact => MinRowCountInCompact,
+				> MaxRowCountInCompact => MaxRowCountInCompact,
 				_ => _numberOfRowsInCompactList
 			};
 			set => _numberOfRowsInCompactList = value;
@@ -39,13 +39,13 @@ namespace Shared.EventClasses
 		public const int MinRowCountInCompact = 1;
 
 		public const int DefaultColumnCountInCompact = 2;
-		private int _numberOfColumnsInCompactList = 2;
+		private int _numberOfColumnsInCompactList = DefaultColumnCountInCompact;
 		public int NumberOfColumnsInCompactList
 		{
 			get => _numberOfColumnsInCompactList switch
 				{
-					< 2 => 2,
-					> 4 => 4,
+					< MinColumnCountInCompact => MinColumnCountInCompact,
+					> MaxColumnCountInCompact => MaxColumnCountInCompact,
 					_ => _numberOfColumnsInCompactList
 				};
 			set => _numberOfColumnsInCompactList = value;
@@ -55,7 +55,7 @@ namespace Shared.EventClasses
 
 		// Terms
 		public const int DefaultTermsPercentage = 50;
-		private int _termsPercentage = 50;
+		private int _termsPercentage = DefaultTermsPercentage;
 		public int TermsPercentage
 		{
 			get => _termsPercentage switch
@@ -69,7 +69,7 @@ namespace Shared.EventClasses
 
 		// General
 		public const int DefaultFontSize = 14;
-		private int _fontSize = 14;
+		private int _fontSize = DefaultFontSize;
 		public int FontSize
 		{
 			get => _fontSize switch
