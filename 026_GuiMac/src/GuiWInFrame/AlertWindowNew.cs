@@ -217,8 +217,8 @@ namespace GuiWInFrame {
 
         private void OkButton_Click(object sender, RoutedEventArgs e) {
             this._result = AlertWindowResult.OK;
-            // Hides instead of closing, so Window_Closing does not run and cannot replace the
-            // choice just stored; hiding still ends the modal ShowDialog.
+            // Hides instead of closing, so Window_Closing cannot replace the choice before
+            // OpenMessageBox has read it; hiding still ends the modal ShowDialog.
             this.Hide();
         }
         private void YesButton_Click(object sender, RoutedEventArgs e) {
@@ -234,7 +234,7 @@ namespace GuiWInFrame {
             this.Hide();
         }
         /// <summary>
-        /// Runs for the X button and for Escape's Close, but not after a button's Hide, and stores
+        /// Runs for the X button, for Escape's Close and at OpenMessageBox's Close, and stores
         /// the declining answer for the current set; for example, YesNo gives No and OK gives OK. A
         /// null Buttons matches no case and leaves _result unchanged.
         /// </summary>

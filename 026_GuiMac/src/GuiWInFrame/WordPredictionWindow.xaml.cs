@@ -6,7 +6,8 @@
  * filter shows only the slots of _currentPageIndex. Insertion, by click or prediction hotkey,
  * edits the IText held in _prediction_DTO, so nothing is inserted until ContextChanged or
  * PredictionChanged has set it. Hovering words, the translation button or page buttons starts
- * single-shot timers whose Elapsed handlers raise read requests on a timer thread.
+ * single-shot timers; the word and translation timers raise their read requests on the UI thread, the
+ * page-button timer on a timer thread.
  */
 using GuiWInFrame.Controls;
 using GuiWInFrame.ExtensionMethods;
@@ -844,7 +845,7 @@ namespace GuiWInFrame
 
         /// <summary>
         /// Inserts a translation with no trailing space: a selection is replaced as a whole;
-        /// otherwise a word the caret touches is replaced.
+        /// otherwise a word the caret touches is replaced, and with no such word it is inserted at the caret.
         /// </summary>
         private void InsertTranslation(string translationToInsert)
         {
