@@ -28,8 +28,8 @@ namespace Tests.BraraTro
     /// </summary>
     public sealed class LoopbackService : IAsyncLifetime
     {
-        private const string Identity = "tests";
-        private const string Secret = "tests-secret";
+        public const string Identity = "tests";
+        public const string Secret = "tests-secret";
         private WebApplication app;
 
         public string KnownSession { get; } = Guid.NewGuid().ToString();

@@ -1,6 +1,7 @@
 using BraraTro.Classes;
 using BraraTro.Exceptions.ExceptionClasses;
 using BraraTro.Utils;
+using BraraTro.Utils.Helpers.IntegrationTest;
 using BraraTro.Utils.WebServiceSettings;
 using Microsoft.Extensions.Options;
 using System;
@@ -42,6 +43,18 @@ namespace Tests.BraraTro
             Assert.Equal(ExceptionIDEnums.SessionDoesNotExistsException, e.ExceptionID);
             Assert.Equal(400, e.StatusCode);
             Assert.StartsWith("ErrorMessage: Bad Request.", e.Message);
+        }
+
+        [Fact]
+        public void TestHelperRequest_SignsWithTheCallersIdentityAndReportsTheServersError()
+        {
+            Dictionary<string, string> identity = new Dictionary<string, string> { { LoopbackService.Identity, LoopbackService.Secret } };
+
+            string roles = Request.GetRestResponse(service.BaseUrl + "/roles", service.KnownSession, hmacIdentifier: identity, authHeaderName: "X-Custom-Authorization");
+
+            Assert.Contains("administrator", roles);
+            Exception e = Assert.Throws<Exception>(() => Request.GetRestResponse(service.BaseUrl + "/roles", Guid.NewGuid(), hmacIdentifier: identity, authHeaderName: "X-Custom-Authorization"));
+            Assert.StartsWith("BadRequest", e.Message);
         }
     }
 }
