@@ -104,6 +104,8 @@ namespace Tests.ProfilesTests
             var renamed = ProfileChangedTo(profiles, "Ny");
             profiles.RenameProfile(this, (copy, "Ny"));
             await renamed;
+            // A profile the service does not know is not renamed (and the rename does not fail).
+            profiles.RenameProfile(this, (Guid.NewGuid(), "Ingen"));
 
             Assert.Equal(new[] { "Egen", "Ny", "Standard" }, await Names(profiles));
         }

@@ -148,6 +148,11 @@ namespace Tests.ProfilesTests
             Assert.Equal("Min egen", profiles.CurrentProfileName);
             Assert.Equal(id.ToString(), profiles.CurrentProfileId);
             Assert.Equal(new[] { "Dansk", "Min egen" }, (await Names(await StartProfiles())).OrderBy(n => n));
+
+            // Renaming a profile that is not the current one leaves the current one's name as it is.
+            var other = await CreateFromCore(profiles, "Anden");
+            profiles.RenameProfile(this, (other, "Tredje"));
+            Assert.Equal(new[] { "Dansk", "Min egen", "Tredje" }, (await Names(await StartProfiles())).OrderBy(n => n));
         }
 
         [Fact]
