@@ -53,13 +53,13 @@ namespace Grammar
             switch (cancelMode)
             {
                 case CancelMode.Pause:
-                    _timer.Stop();
+                    _timer?.Stop();
                     break;
                 case CancelMode.Resume:
-                    _timer.Start();
+                    _timer?.Start();
                     break;
                 case CancelMode.Cancel:
-                    var analysisMode = _settings.AnalysisMode;
+                    var analysisMode = _settings?.AnalysisMode ?? default;
                     Stop();
                     
                     AnalysisCancelled?.Invoke(this, analysisMode);
@@ -112,7 +112,7 @@ namespace Grammar
 
         private void Stop()
         {
-            _timer.Enabled = false;
+            _timer?.Enabled = false;
             _currentRequest = null;
 
             _mutex.WaitOne();
@@ -141,7 +141,12 @@ namespace Grammar
         private async void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             _timer.Stop();
-            _currentRequest = await _grammar.GetRequestStatus(_currentRequest.Identifier);
+            var request = _currentRequest;
+            if (request == null)
+            {
+                return;
+            }
+            _currentRequest = await _grammar.GetRequestStatus(request.Identifier);
 
             if (_currentRequest?.State == AnalysisRequestState.Queued || _currentRequest?.State == AnalysisRequestState.Running
                 || _currentRequest?.State == AnalysisRequestState.Requesting || _currentRequest?.State == AnalysisRequestState.Processing)

@@ -60,6 +60,10 @@ namespace Tests.GrammarTests
             var service = new ScriptedGrammarService(ErrorTypes.None, AnalysisRequestState.Queued, AnalysisRequestState.Queued, AnalysisRequestState.Queued,
                 AnalysisRequestState.Queued, AnalysisRequestState.Queued, AnalysisRequestState.Finished);
             var controller = new GrammarController(new Grammar.Grammar(service, _log), _log);
+            // Before any analysis there is nothing to pause, resume or cancel.
+            controller.CancelAnalysis(this, CancelMode.Pause);
+            controller.CancelAnalysis(this, CancelMode.Resume);
+            controller.CancelAnalysis(this, CancelMode.Cancel);
             var cancelled = new TaskCompletionSource<AnalysisModes>(TaskCreationOptions.RunContinuationsAsynchronously);
             var finished = false;
             controller.AnalysisCancelled += (s, e) => cancelled.TrySetResult(e);
