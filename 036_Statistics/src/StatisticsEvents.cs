@@ -201,13 +201,13 @@ namespace Statistics
 
             if (_currentState == null)
             {
-                _currentState = active;
+                _currentState = new ActiveProgram { TopicWordPrediction = active.TopicWordPrediction };
                 return;
             }
 
             if (active.TopicWordPrediction != _currentState?.TopicWordPrediction)
             {
-                var isOn = (active.WordPrediction & BState.ToggleOn) == BState.ToggleOn;
+                var isOn = (active.TopicWordPrediction & BState.ToggleOn) == BState.ToggleOn;
                 var wasOn = (_currentState.TopicWordPrediction & BState.ToggleOn) == BState.ToggleOn;
                 if (isOn != wasOn)
                 {
@@ -215,7 +215,7 @@ namespace Statistics
                     AddCountEvent(CountProperties.ToggleWordpredictionOn, CountProperties.ToggleWordpredictionOff, state);
                 }
             }
-            _currentState = active;
+            _currentState = new ActiveProgram { TopicWordPrediction = active.TopicWordPrediction };
 
 
         }

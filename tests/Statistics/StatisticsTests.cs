@@ -109,6 +109,34 @@ namespace Tests.StatisticsTests
         }
 
         [Fact]
+        public async Task TopicPredictionSwitchedOnAndOff_CountsBothToggles()
+        {
+            var rm = _server.NewResourceManager();
+            await _server.SignIn(rm);
+            var service = new RecordingStatisticsService(new StatisticsService(_server.Log, rm));
+            var controller = new StatisticsController(service, new LocalStatistics(_folder), _server.Log, rm, false);
+            controller.Start();
+            var events = controller.StatisticsEvents;
+            // As State sends it: one object, changed in place.
+            var active = new ActiveProgram { WordPrediction = BState.On };
+
+            events.StartupEventHandler(null, EventArgs.Empty);
+            events.ActiveProgramsChanged(null, active);
+            active.TopicWordPrediction = BState.On;
+            events.ActiveProgramsChanged(null, active);
+            active.TopicWordPrediction = BState.Off;
+            events.ActiveProgramsChanged(null, active);
+            events.ProfilePopupOpenedEventHandler(null, EventArgs.Empty);
+            events.SpeedSliderPopupOpenedEventHandler(null, EventArgs.Empty);
+            WaitFor(() => service.Calls.Count == 1);
+            controller.Stop();
+            controller.Dispose();
+
+            Assert.Equal(new[] { "start:", "count:togglewordpredictionon", "count:togglewordpredictionoff", "count:profileclick", "count:speedclick" },
+                Events(service.Calls.Single().json));
+        }
+
+        [Fact]
         public async Task BatchIsKeptLocallyWhileTheServerCannotBeReachedAndSentLater()
         {
             var rm = _server.NewResourceManager();
