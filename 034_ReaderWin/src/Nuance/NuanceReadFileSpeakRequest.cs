@@ -59,10 +59,10 @@ namespace ReaderWin.Nuance
                     SpeakType = "text";
                     break;
                 case VoiceFeature.Math:
-                    SpeakType = "text";
+                    SpeakType = "math";
                     break;
                 case VoiceFeature.Ssml:
-                    SpeakType = "math";
+                    SpeakType = "text";
                     break;
                 case VoiceFeature.LetterSound:
                     SpeakType = "text";
