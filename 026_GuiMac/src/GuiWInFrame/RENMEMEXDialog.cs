@@ -39,12 +39,12 @@ namespace GuiWInFrame
             _licenseChecker = licenseChecker;
             _log = log;
             _loginWindow = new LoginWindow();
+            _loginWindow.login += (o, e) => OnLoginClicked();
+            _loginWindow.licenseActivated += (o, e) => OnLicenseActivated();
         }
 
         public void ShowDialog()
         {
-            _loginWindow.login += (o, e) => OnLoginClicked();
-            _loginWindow.licenseActivated += (o, e) => OnLicenseActivated();
             _loginWindow.Show();
         }
         public void CloseDialog()
